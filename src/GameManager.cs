@@ -3,9 +3,7 @@ using UnityEngine.UI;
 using ExitGames.Client.Photon;
 using System.Collections;
 using System.Linq;
-using GoogleMobileAds;
 using GoogleMobileAds.Api;
-using GoogleMobileAds.Common;
 
 /// <summary>
 /// Coordinates one match on this client: picks the game shell for the mode, relays state changes
@@ -13,11 +11,7 @@ using GoogleMobileAds.Common;
 /// </summary>
 public class GameManager : MonoBehaviour {
 
-    /// <summary>
-    /// Start only matches the lower-case or spaced spellings, so this default value selects no
-    /// shell there.
-    /// </summary>
-    public static string gameMode = "TeamDeathmatch";
+    public static string gameMode = "teamdeathmatch";
     public static bool survivalMode;
     // Game Manager instance, this is static
     public static GameManager instance;

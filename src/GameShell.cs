@@ -3,9 +3,8 @@ using System.Collections;
 using UnityEngine.UI;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using System;
-using UnityEngine.Networking;
 
-public abstract class GameShell : MonoBehaviour
+public abstract partial class GameShell : MonoBehaviour
 {
     #region fields
 

@@ -46,7 +46,7 @@ public class SurvivalAI : MonoBehaviour {
 			agent.Stop();
 			if(control.readyToFire()){
 				control.fire();
-				player.GetComponent<Health>().takeDamage(1, "Enemy");
+				player.GetComponent<Health>().takeDamage(1, "Enemy", false);
 				bl_IndicatorUtils.SetIndicator(this.gameObject);
 			}
 		}else if(timer<0f){
