@@ -48,4 +48,28 @@ public static class Build
         if (label != null) Text("Text", go.transform, label);
         return b;
     }
+
+    /// <summary>A button whose onClick does what the scene's UI binding does.</summary>
+    public static Button Button(string name, Transform parent, string label, UnityEngine.Events.UnityAction onClick, bool active = true)
+    {
+        Button b = Button(name, parent, label, active);
+        b.onClick.AddListener(onClick);
+        return b;
+    }
+
+    public static InputField Input(string name, Transform parent, string text = "")
+    {
+        InputField f = Ui(name, parent).AddComponent<InputField>();
+        f.text = text;
+        return f;
+    }
+
+    /// <summary>A UI object with a RectTransform of the given size at the given anchored position.</summary>
+    public static RectTransform Rect(string name, Transform parent, float x, float y, float w, float h, bool active = true)
+    {
+        RectTransform r = (RectTransform)Ui(name, parent, active).transform;
+        r.anchoredPosition = new Vector2(x, y);
+        r.sizeDelta = new Vector2(w, h);
+        return r;
+    }
 }

@@ -114,7 +114,7 @@ public class SocialControl : MonoBehaviour
         WWWForm hsFm = new WWWForm();
         hsFm.AddField("code", code);
 
-        WWW hs = new WWW("http://203.0.113.25/pixelstrike3d/social/claim-code.php", hsFm);
+        WWW hs = new WWW(Settings.SOCIAL_URL + "claim-code.php", hsFm);
 
         yield return hs;
 
@@ -194,7 +194,7 @@ public class SocialControl : MonoBehaviour
         hsFm.AddField("userid", userId);
         hsFm.AddField("otherid", otherId);
 
-        WWW hs = new WWW("http://203.0.113.25/pixelstrike3d/social/accept-friend.php", hsFm);
+        WWW hs = new WWW(Settings.SOCIAL_URL + "accept-friend.php", hsFm);
 
         yield return hs;
 
@@ -306,7 +306,7 @@ public class SocialControl : MonoBehaviour
         hsFm.AddField("userid", userId);
         hsFm.AddField("otherid", otherId);
 
-        WWW hs = new WWW("http://203.0.113.25/pixelstrike3d/social/delete-friend.php", hsFm);
+        WWW hs = new WWW(Settings.SOCIAL_URL + "delete-friend.php", hsFm);
 
         yield return hs;
 
@@ -359,7 +359,7 @@ public class SocialControl : MonoBehaviour
         hsFm.AddField("userid", userId);
         hsFm.AddField("otherid", otherId);
 
-        WWW hs = new WWW("http://203.0.113.25/pixelstrike3d/social/add-friend.php", hsFm);
+        WWW hs = new WWW(Settings.SOCIAL_URL + "add-friend.php", hsFm);
 
         yield return hs;
 
@@ -464,7 +464,7 @@ public class SocialControl : MonoBehaviour
             hsFm.AddField("pic", SkinCreator.instance.textureToString(icon));
         }
 
-        WWW hs = new WWW("http://203.0.113.25/pixelstrike3d/social/backup-data.php", hsFm);
+        WWW hs = new WWW(Settings.SOCIAL_URL + "backup-data.php", hsFm);
 
         yield return hs;
 
@@ -493,7 +493,7 @@ public class SocialControl : MonoBehaviour
 
     public void populateFriendsList()
     {
-        Util.getText("FriendCount").text = "Friends: (" + friends.Count + "/40)";
+        Util.getText("FriendCount").text = "Friends: (" + this.friends.Count + "/40)";
         Util.getText("YourUserID").text = "User ID: " + userId;
 
         Transform friendList = GameObject.Find("FriendWindow").transform.GetChild(0).FindChild("FriendContent");
@@ -700,7 +700,7 @@ public class SocialControl : MonoBehaviour
         hsFm.AddField("hash", PlayerPrefs.GetString("socialHash"));
         hsFm.AddField("userid", userId);
 
-        WWW hs = new WWW("http://203.0.113.25/pixelstrike3d/social/get-friends.php", hsFm);
+        WWW hs = new WWW(Settings.SOCIAL_URL + "get-friends.php", hsFm);
 
         yield return hs;
 
@@ -815,7 +815,7 @@ public class SocialControl : MonoBehaviour
         hsFm.AddField("status", (int)status);
         hsFm.AddField("game", game);
 
-        WWW hs = new WWW("http://203.0.113.25/pixelstrike3d/social/set-status.php", hsFm);
+        WWW hs = new WWW(Settings.SOCIAL_URL + "set-status.php", hsFm);
 
         yield return hs;
 
@@ -861,7 +861,7 @@ public class SocialControl : MonoBehaviour
 
         hsFm2.AddField("platform", Application.platform == RuntimePlatform.IPhonePlayer ? "ios" : "android");
 
-        WWW hs2 = new WWW("http://203.0.113.25/pixelstrike3d/social/create-user.php", hsFm2);
+        WWW hs2 = new WWW(Settings.SOCIAL_URL + "create-user.php", hsFm2);
 
         yield return hs2;
 
@@ -911,7 +911,7 @@ public class SocialControl : MonoBehaviour
         WWWForm hsFm = new WWWForm();
         hsFm.AddField("hash", PlayerPrefs.GetString("socialHash"));
 
-        WWW hs = new WWW("http://203.0.113.25/pixelstrike3d/social/check-user.php", hsFm);
+        WWW hs = new WWW(Settings.SOCIAL_URL + "check-user.php", hsFm);
 
         yield return hs;
 
@@ -936,7 +936,7 @@ public class SocialControl : MonoBehaviour
             hsFm2.AddField("hash", PlayerPrefs.GetString("socialHash"));
             hsFm2.AddField("platform", Application.platform == RuntimePlatform.IPhonePlayer ? "ios" : "android");
 
-            WWW hs2 = new WWW("http://203.0.113.25/pixelstrike3d/social/create-user.php", hsFm2);
+            WWW hs2 = new WWW(Settings.SOCIAL_URL + "create-user.php", hsFm2);
 
             yield return hs2;
 
@@ -1009,7 +1009,7 @@ public class SocialControl : MonoBehaviour
         hsFm.AddField("hash", PlayerPrefs.GetString("socialHash"));
         hsFm.AddField("platform", Application.platform == RuntimePlatform.IPhonePlayer ? "ios" : "android");
 
-        WWW hs = new WWW("http://203.0.113.25/pixelstrike3d/social/create-user.php", hsFm);
+        WWW hs = new WWW(Settings.SOCIAL_URL + "create-user.php", hsFm);
 
         yield return hs;
 

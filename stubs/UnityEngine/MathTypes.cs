@@ -143,7 +143,7 @@ namespace UnityEngine
             Vector3 f = forward.normalized;
             if (f.sqrMagnitude < 1e-12f) return identity;
             Vector3 r = Vector3.Cross(up, f);
-            if (r.sqrMagnitude < 1e-12f) r = Vector3.Cross(Vector3.forward, f).sqrMagnitude > 1e-12f ? Vector3.Cross(Math.Abs(f.y) > 0.5f ? Vector3.forward : Vector3.up, f) : Vector3.right;
+            if (r.sqrMagnitude < 1e-12f) r = Vector3.Cross(Math.Abs(f.y) > 0.5f ? Vector3.forward : Vector3.up, f);
             r = r.normalized;
             Vector3 u = Vector3.Cross(f, r);
             // rotation matrix columns r, u, f

@@ -1,0 +1,25 @@
+// Stand-in for the game's social (friends) server: the program. Args: [host] [port] [CODE=PRIZE ...];
+// port 0 picks a free one. Prints the base URL, then serves until killed.
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace SocialServer
+{
+    static class Program
+    {
+        public static void Main(string[] args)
+        {
+            var codes = new Dictionary<string, string>();
+            for (int i = 2; i < args.Length; i++)
+            {
+                int eq = args[i].IndexOf('=');
+                if (eq > 0) codes[args[i].Substring(0, eq)] = args[i].Substring(eq + 1);
+            }
+            var server = new SocialHttpServer(args.Length > 0 ? args[0] : "127.0.0.1", args.Length > 1 ? int.Parse(args[1]) : 0, codes);
+            server.Start();
+            Console.WriteLine(server.BaseUrl);
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the game engine's TextMesh Pro UI text.
+namespace TMPro
+{
+    public class TextMeshProUGUI : UnityEngine.UI.Graphic
+    {
+        public string text = "";
+    }
+}
