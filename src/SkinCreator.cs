@@ -517,7 +517,7 @@ public class SkinCreator : MonoBehaviour
             case SkinCreator.BrushType.Eyedropper:
                 Color colorAt = canvasTexture.GetPixel(x, y);
                 currentColor = colorAt;
-                colors[currentColorIndex] = currentColor;
+                this.colors[currentColorIndex] = currentColor;
                 setColorPreviews();
                 break;
         }

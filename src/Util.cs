@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using ExitGames.Client.Photon;
-using Photon;
 using UnityEngine;
 using UnityEngine.UI;
 

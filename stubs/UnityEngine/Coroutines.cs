@@ -1,5 +1,5 @@
 // Stand-in for the game engine: coroutines (yield null, WaitForSeconds, WaitForEndOfFrame, WWW, nested routines)
-// and Invoke/InvokeRepeating.
+// and Invoke.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,13 +9,10 @@ namespace UnityEngine
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
-        internal string methodName;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float resumeAt;
@@ -29,9 +26,9 @@ namespace UnityEngine
         internal static List<Coroutine> running = new List<Coroutine>();
         internal static List<InvokeEntry> invokes = new List<InvokeEntry>();
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+            var co = new Coroutine { owner = owner };
             if (routine == null) { co.done = true; return co; }
             if (!owner.gameObject.activeInHierarchy)
             {
@@ -75,7 +72,6 @@ namespace UnityEngine
         {
             object w = co.wait;
             if (w is WaitForEndOfFrame) return endOfFrame;
-            if (w is WaitForFixedUpdate) return fixedStep;
             if (endOfFrame || fixedStep || co.frame == Time.frameCount) return false;
             if (w is WaitForSeconds) return Time.time >= co.resumeAt;
             if (w is Coroutine c) return c.done;

@@ -32,7 +32,6 @@ namespace UnityEngine
             pendingLoad = null; assetDepth = deferDepth = 0; fixedTime = 0;
             Time.time = Time.deltaTime = Time.unscaledTime = Time.smoothDeltaTime = 0; Time.frameCount = 0; Time.timeScale = 1;
             Time.fixedDeltaTime = 0.02f;
-            Application.loadedLevel = -1; Application.loadedLevelName = "";
             Application.persistentDataPath = dataPath;
             PlayerPrefs.Reload();
         }
@@ -195,15 +194,13 @@ namespace UnityEngine
             if (pendingLoad == null) return;
             string key = pendingLoad;
             pendingLoad = null;
-            string name = null; int index = -1; Action build = null;
+            Action build = null;
             foreach (var kv in scenes)
-                if (kv.Key == key || kv.Value.index.ToString() == key) { name = kv.Key; index = kv.Value.index; build = kv.Value.build; break; }
+                if (kv.Key == key || kv.Value.index.ToString() == key) { build = kv.Value.build; break; }
             if (build == null) { Debug.LogError("Level '" + key + "' couldn't be loaded because it has not been added to the build settings."); return; }
             foreach (GameObject go in objects.ToArray())
                 if (!go.destroyed && go.transform.parentT == null && !go.keep) DestroyNow(go);
             destroyQueue.RemoveAll(d => !Object.Alive(d.obj));
-            Application.loadedLevel = index;
-            Application.loadedLevelName = name;
             int before = objects.Count;
             deferDepth++;
             try { build(); }
@@ -257,7 +254,7 @@ namespace UnityEngine
             try
             {
                 object r = m.Invoke(mb, args);
-                if (r is IEnumerator e && Object.Alive(mb)) Coroutines.Start(mb, e, null);
+                if (r is IEnumerator e && Object.Alive(mb)) Coroutines.Start(mb, e);
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }

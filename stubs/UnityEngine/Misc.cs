@@ -1,4 +1,4 @@
-// Stand-in for the game engine: Time, Debug, Screen, Application, Input, Resources and LayerMask.
+// Stand-in for the game engine: Time, Debug, Screen, Application, Input and Resources.
 using System;
 using System.Collections.Generic;
 
@@ -19,12 +19,9 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
-        public static void Log(object message, Object context) => Console.WriteLine(message);
+        public static void Log(object message) => Console.WriteLine(message ?? "Null");
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception e)
         {
             var lines = new List<string> { "Error: " + e.GetType().Name + ": " + e.Message };
@@ -38,22 +35,16 @@ namespace UnityEngine
     {
         public static int width => 1280;
         public static int height => 720;
-        public static int sleepTimeout { get; set; }
     }
 
     public static class Application
     {
         public static string persistentDataPath { get; internal set; } = "";
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isMobilePlatform => false;
         public static int targetFrameRate { get; set; } = -1;
-        public static string version => "1.0";
-        public static int loadedLevel { get; internal set; } = -1;
-        public static string loadedLevelName { get; internal set; } = "";
         public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
         public static void LoadLevel(string name) => EngineHost.RequestLoad(name);
         public static void LoadLevel(int index) => EngineHost.RequestLoad(index.ToString());
-        public static void Quit() => Console.WriteLine("Application.Quit");
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -63,16 +54,12 @@ namespace UnityEngine
         public int fingerId;
         public Vector2 position, deltaPosition;
         public TouchPhase phase;
-        public int tapCount;
     }
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow, LeftShift = 304, LeftControl = 306,
-        Mouse0 = 323, Mouse1, Mouse2
+        None = 0, Return = 13, Escape = 27, Space = 32,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
     }
 
     public static class Input
@@ -139,17 +126,4 @@ namespace UnityEngine
         }
     }
 
-    public struct LayerMask
-    {
-        public int value;
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-        public static int GetMask(params string[] names)
-        {
-            int m = 0;
-            foreach (string n in names) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-            return m;
-        }
-        public static int NameToLayer(string name) => name == "Default" ? 0 : name == "TransparentFX" ? 1 : name == "Ignore Raycast" ? 2 : name == "Water" ? 4 : name == "UI" ? 5 : -1;
-    }
 }

@@ -18,11 +18,10 @@ namespace UnityEngine
             get
             {
                 if (collider == null) return null;
-                Rigidbody rb = collider.GetComponentInParent<Rigidbody>();
+                Rigidbody rb = collider.gameObject.GetComponentInParent<Rigidbody>();
                 return rb != null ? rb.transform : collider.transform;
             }
         }
-        public Rigidbody rigidbody => collider?.GetComponentInParent<Rigidbody>();
     }
 
     public abstract class Collider : Component
@@ -125,7 +124,7 @@ namespace UnityEngine
 
     public class CharacterController : CapsuleCollider
     {
-        public float slopeLimit = 45f, stepOffset = 0.3f, skinWidth = 0.08f;
+        public float stepOffset = 0.3f;
         [NonSerialized] bool grounded;
         [NonSerialized] Vector3 vel;
         [NonSerialized] HashSet<Collider> inside = new HashSet<Collider>();
@@ -133,7 +132,6 @@ namespace UnityEngine
         internal override int Axis => 1;
         public bool isGrounded => grounded;
         public Vector3 velocity => vel;
-        public CollisionFlags collisionFlags { get; private set; }
 
         bool Solid(Collider c) => c != this && c.Usable && !c.isTrigger && c.transform.root != transform.root;
 
@@ -190,7 +188,6 @@ namespace UnityEngine
             offset.y = dy;
             tr.position = start + offset;
             vel = Time.deltaTime > 0 ? offset / Time.deltaTime : Vector3.zero;
-            collisionFlags = flags;
             Triggers();
             return flags;
         }
@@ -221,7 +218,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public float mass = 1f;
         public bool useGravity = true, isKinematic;
         [NonSerialized] internal bool resting;
 
@@ -229,8 +225,7 @@ namespace UnityEngine
         public void AddForce(Vector3 force, ForceMode mode)
         {
             float dt = Time.fixedDeltaTime;
-            velocity += mode == ForceMode.Force ? force * dt / mass : mode == ForceMode.Acceleration ? force * dt
-                : mode == ForceMode.Impulse ? force / mass : force;
+            velocity += mode == ForceMode.Force || mode == ForceMode.Acceleration ? force * dt : force;
             resting = false;
         }
 
@@ -256,7 +251,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = ~IgnoreRaycastLayer, AllLayers = ~0;
+        public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 
         internal static List<Collider> All()
@@ -270,16 +265,7 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Ray ray) => RaycastAll(ray, Mathf.Infinity, DefaultRaycastLayers);
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => RaycastAll(ray, maxDistance, DefaultRaycastLayers);
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => Hits(ray, maxDistance, c => c.Usable && (layerMask & (1 << c.gameObject.layer)) != 0).ToArray();
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) => RaycastAll(new Ray(origin, direction), maxDistance);
 
-        public static bool Raycast(Ray ray) => Raycast(ray, out RaycastHit _, Mathf.Infinity, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, float maxDistance) => Raycast(ray, out RaycastHit _, maxDistance, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, out RaycastHit hit) => Raycast(ray, out hit, Mathf.Infinity, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) => Raycast(ray, out hit, maxDistance, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask) =>
-            Cast(ray, maxDistance, c => c.Usable && (layerMask & (1 << c.gameObject.layer)) != 0, out hit);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance) => Raycast(new Ray(origin, direction), out hit, maxDistance);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => Raycast(new Ray(origin, direction), maxDistance);
 
         static List<RaycastHit> Hits(Ray ray, float maxDistance, Func<Collider, bool> filter)
         {
@@ -366,20 +352,15 @@ namespace UnityEngine
 
     public class NavMeshAgent : Behaviour
     {
-        public float speed = 3.5f, stoppingDistance, angularSpeed = 120f, acceleration = 8f;
-        public bool updateRotation = true;
+        public float speed = 3.5f;
         [NonSerialized] Vector3 dest;
         [NonSerialized] bool hasDest;
         public bool isStopped { get; set; }
-        public Vector3 velocity { get; private set; }
         public Vector3 destination { get => hasDest ? dest : transform.position; set => SetDestination(value); }
-        public bool hasPath => hasDest;
         public float remainingDistance => hasDest ? Flat(dest - transform.position).magnitude : 0f;
         public bool SetDestination(Vector3 target) { dest = target; hasDest = true; return true; }
         public void Stop() => isStopped = true;
         public void Resume() => isStopped = false;
-        public void ResetPath() => hasDest = false;
-        public bool Warp(Vector3 position) { transform.position = position; return true; }
         static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
 
         internal static void Tick(float dt)
@@ -389,15 +370,13 @@ namespace UnityEngine
                 if (go.destroyed || !go.activeInHierarchy) continue;
                 NavMeshAgent a = go.GetComponent<NavMeshAgent>();
                 if (a == null || !a.enabled) continue;
-                a.velocity = Vector3.zero;
                 if (a.isStopped || !a.hasDest) continue;
                 Vector3 pos = a.transform.position, to = Flat(a.dest - pos);
-                float left = to.magnitude - a.stoppingDistance;
+                float left = to.magnitude;
                 if (left <= 1e-4f) continue;
                 Vector3 step = to.normalized * Math.Min(a.speed * dt, left);
                 a.transform.position = pos + step;
-                a.velocity = dt > 0 ? step / dt : Vector3.zero;
-                if (a.updateRotation) a.transform.rotation = Quaternion.LookRotation(to);
+                a.transform.rotation = Quaternion.LookRotation(to);
             }
         }
     }
