@@ -29,7 +29,7 @@ public static class Commands
         onChange[go] = onChanged;
     }
 
-    public const string Help = "commands: press <obj> | call <obj> <Component>.<method> [args] | type <obj> <text> | slider <obj> <v> | " +
+    public const string Help = "commands: press <obj> | call <obj> <Component>.<method> [args] (or .<field> to read it) | type <obj> <text> | slider <obj> <v> | " +
         "dropdown <obj> <i> | joy <h> <v> | look <dx> <dy> | fire down|up | key <KeyCode> [down|up] | mouse <x> <y> | wait <s> | screen | quit";
 
     public static string Run(string line)
@@ -42,30 +42,27 @@ public static class Commands
             {
                 case "press":
                     {
-                        GameObject go = Need(a, 1, true);
-                        Button b = go.GetComponent<Button>();
-                        if (b == null) return "no Button on " + a[1];
-                        b.onClick.Invoke();
+                        GameObject go = FindObject(a[1], true, typeof(Button));
+                        if (go == null) return "no active button " + a[1];
+                        go.GetComponent<Button>().onClick.Invoke();
                         return "";
                     }
                 case "call": return Call(a);
                 case "type":
                     {
-                        InputField f = Need(a, 1, false).GetComponent<InputField>();
-                        if (f == null) return "no InputField on " + a[1];
-                        f.text = Rest(line, 2);
+                        Need(a, 1, typeof(InputField)).GetComponent<InputField>().text = Rest(line, 2);
                         return "";
                     }
                 case "slider":
                     {
-                        GameObject go = Need(a, 1, false);
+                        GameObject go = Need(a, 1, typeof(Slider));
                         go.GetComponent<Slider>().value = Num(a[2]);
                         Changed(go);
                         return "";
                     }
                 case "dropdown":
                     {
-                        GameObject go = Need(a, 1, false);
+                        GameObject go = Need(a, 1, typeof(Dropdown));
                         go.GetComponent<Dropdown>().value = (int)Num(a[2]);
                         Changed(go);
                         return "";
@@ -148,7 +145,7 @@ public static class Commands
 
     static string Call(List<string> a)
     {
-        GameObject go = Need(a, 1, false);
+        GameObject go = Need(a, 1, null);
         int dot = a[2].LastIndexOf('.');
         string compName = a[2].Substring(0, dot), method = a[2].Substring(dot + 1);
         Component comp = go.GetComponents<Component>().FirstOrDefault(c => c != null && c.GetType().Name == compName);
@@ -164,6 +161,15 @@ public static class Commands
             if (!ok) continue;
             object r = m.Invoke(m.IsStatic ? null : comp, vals);
             return m.ReturnType == typeof(void) ? "" : "" + r;
+        }
+        // No such method: with no arguments, a field or property is read (lists shown item by item).
+        const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
+        FieldInfo f = args.Length == 0 ? comp.GetType().GetField(method, all) : null;
+        PropertyInfo p = args.Length == 0 && f == null ? comp.GetType().GetProperty(method, all) : null;
+        if (f != null || p != null)
+        {
+            object v = f != null ? f.GetValue(f.IsStatic ? null : comp) : p.GetValue(p.GetMethod.IsStatic ? null : comp);
+            return v is System.Collections.IEnumerable e && !(v is string) ? string.Join(", ", e.Cast<object>()) : "" + v;
         }
         return "no " + compName + "." + method + " taking those " + args.Length + " argument(s)";
     }
@@ -191,24 +197,25 @@ public static class Commands
 
     // ---- objects ----
 
-    static GameObject Need(List<string> a, int i, bool activeOnly)
+    static GameObject Need(List<string> a, int i, Type with)
     {
         if (a.Count <= i) throw new ArgumentException("missing object name");
-        GameObject go = FindObject(a[i], activeOnly);
-        if (go == null) throw new ArgumentException("no " + (activeOnly ? "active " : "") + "object " + a[i]);
+        GameObject go = FindObject(a[i], false, with);
+        if (go == null) throw new ArgumentException("no object " + a[i] + (with != null ? " with a " + with.Name : ""));
         return go;
     }
 
     /// <summary>
     /// "Name", "Parent/Name" (any depth) and an optional "#n" for the n-th match (from 0, in creation order).
-    /// Active objects are preferred; unless activeOnly, an inactive one is taken when no active one matches.
+    /// Active objects are preferred; unless activeOnly, an inactive one is taken when no active one matches. With a
+    /// component type, only objects that have one count.
     /// </summary>
-    public static GameObject FindObject(string spec, bool activeOnly)
+    public static GameObject FindObject(string spec, bool activeOnly, Type with = null)
     {
         int n = 0, hash = spec.LastIndexOf('#');
         if (hash > 0 && int.TryParse(spec.Substring(hash + 1), out n)) spec = spec.Substring(0, hash);
         string[] path = spec.Split('/');
-        List<GameObject> all = EngineHost.SceneObjects.Where(g => g && PathMatches(g.transform, path)).ToList();
+        List<GameObject> all = EngineHost.SceneObjects.Where(g => g && PathMatches(g.transform, path) && (with == null || g.GetComponent(with) != null)).ToList();
         List<GameObject> active = all.Where(g => g.activeInHierarchy).ToList();
         if (active.Count > n) return active[n];
         if (!activeOnly && all.Count > n) return all[n];
@@ -253,7 +260,7 @@ public static class Commands
             if (go.GetComponent<NetworkPlayer>() == null && go.GetComponent<SurvivalAI>() == null && !local) continue;
             Vector3 p = go.transform.position;
             PhotonView pv = go.GetComponent<PhotonView>();
-            string who = pv != null && pv.owner != null ? " '" + pv.owner.name + "'" : "";
+            string who = pv != null && pv.owner != null && go.GetComponent<SurvivalAI>() == null ? " '" + pv.owner.name + "'" : "";
             sb.Append(local ? "local player " : "player ").Append(go.name).Append(who)
               .Append(string.Format(CultureInfo.InvariantCulture, " at ({0:F1}, {1:F1}, {2:F1})", p.x, p.y, p.z)).Append('\n');
         }

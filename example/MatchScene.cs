@@ -15,7 +15,7 @@ public static class MatchScene
 
     /// <summary>Spawn points: one row along the forward (z) axis, so two players face each other after one turn
     /// at most.</summary>
-    public static readonly float[] SpawnZ = { -12f, -4f, 4f, 12f };
+    public static readonly float[] SpawnZ = { -15f, -9f, -3f, 3f, 9f, 15f };
 
     public static void RegisterPrefabs()
     {
@@ -81,8 +81,8 @@ public static class MatchScene
             s.tag = "Spawn";
             s.transform.position = new Vector3(0, 1, z);
         }
-        Pickup(map, PickupBonus.PickupType.Ammo, new Vector3(4, 1, -12));
-        Pickup(map, PickupBonus.PickupType.Health, new Vector3(-4, 1, -12));
+        Pickup(map, PickupBonus.PickupType.Ammo, new Vector3(4, 1, -15));
+        Pickup(map, PickupBonus.PickupType.Health, new Vector3(-4, 1, -15));
     }
 
     static BoxCollider Box(string name, GameObject parent, Vector3 pos, Vector3 size)
@@ -213,22 +213,22 @@ public static class MatchScene
         Transform settings = Panel("SettingsMenu", menu).transform;
         GameObject sens = global::Build.Ui("Sensitivity", settings);
         sens.AddComponent<Slider>();
-        Commands.OnChange[sens] = () =>
+        Commands.Bind(sens, () =>
         {
             float v = sens.GetComponent<Slider>().value;
             PlayerPrefs.SetFloat("sensitivity", v);
             if (GameManager.gameShell != null && GameManager.gameShell.localPlayer != null)
                 GameManager.gameShell.localPlayer.GetComponent<TouchControl>().sensitivity = v;
-        };
+        });
         GameObject quality = global::Build.Ui("Quality", settings);
         Dropdown dd = quality.AddComponent<Dropdown>();
         dd.options.Add(new Dropdown.OptionData("High"));
         dd.options.Add(new Dropdown.OptionData("Low"));
-        Commands.OnChange[quality] = () =>
+        Commands.Bind(quality, () =>
         {
             Saving.setValue("quality", "" + quality.GetComponent<Dropdown>().value);
             Saving.saveGame(false);
-        };
+        });
         Btn("SettingsBtn", menu, "Settings", () => settings.gameObject.SetActive(true));
         Btn("ResumeBtn", menu, "Resume", () => menu.gameObject.SetActive(false));
         Btn("LeaveBtn", menu, "Leave", () => PhotonNetwork.Disconnect());

@@ -111,8 +111,6 @@ public static class MenuScene
 
     static Transform P(string name, Transform menus) { return B.Ui(name, menus).transform; }
 
-    static Text Label(string name, Transform parent, string text) { return B.Text(name, parent, text); }
-
     // ---- catalog and menu player ----
 
     static void Catalog_()
@@ -180,11 +178,11 @@ public static class MenuScene
 
     static void Main(Transform p, MenuHandler menu, MainMenu mainMenu, SocialControl social)
     {
-        Label("Version", p, "");
-        Label("RankLabel", p, "Rank");
-        Label("Rank", p, "");
+        B.Text("Version", p, "");
+        B.Text("RankLabel", p, "Rank");
+        B.Text("Rank", p, "");
         B.Image("RankIcon", p);
-        Label("XPRemaining", p, "");
+        B.Text("XPRemaining", p, "");
         B.Rect("XPBar", p, 0, 0, 0, 37.18f).gameObject.AddComponent<Image>();
         B.Button("PlayBtn", p, "Quick Play", () => menu.openMenu("PickMap"));
         B.Button("BrowseBtn", p, "Browse Rooms", () => menu.openMenu("RoomList"));
@@ -194,28 +192,28 @@ public static class MenuScene
         Button friends = B.Button("FriendsBtn", p, "Friends", () => social.loadFriendsListUI());
         social.friendsBtn = friends.gameObject;
         social.requests = B.Image("Requests", friends.transform, false).gameObject;
-        Label("RequestCount", social.requests.transform, "0");
+        B.Text("RequestCount", social.requests.transform, "0");
         B.Button("SettingsBtn", p, "Settings", () => menu.openMenu("Settings"));
         B.Button("TwitterBtn", p, "Twitter", () => menu.openTwitter());
         mainMenu.freeCoinsBtn = B.Button("FreeCoinsBtn", p, "Free Coins", () => AdColony.ShowVideoAd(MyV4VC.zoneId), false).gameObject;
         GameObject confirm = B.Ui("PrestigeConfirmation", p, false);
         menu.prestigeConfirmation = confirm;
         B.Button("PrestigeBtn", p, "Prestige", () => confirm.SetActive(true));
-        Label("PrestigeText", confirm.transform, "Prestige? Your level goes back to 1.");
+        B.Text("PrestigeText", confirm.transform, "Prestige? Your level goes back to 1.");
         B.Button("ConfirmBtn", confirm.transform, "Prestige", () => { confirm.SetActive(false); menu.prestige(); });
         B.Button("CancelBtn", confirm.transform, "Cancel", () => confirm.SetActive(false));
     }
 
     static void NewPlayer(Transform p, Saving saving)
     {
-        Label("NamePrompt", p, "Choose a name");
+        B.Text("NamePrompt", p, "Choose a name");
         InputField name = B.Input("NameInput", p);
         B.Button("StartBtn", p, "Start", () => saving.newGame(name));
     }
 
     static void Settings(Transform p, MenuHandler menu)
     {
-        Label("NameLabel", p, "Name");
+        B.Text("NameLabel", p, "Name");
         B.Input("InputField", p);
         B.Button("SaveBtn", p, "Save", () => menu.saveSettings());
         Transform langs = B.Ui("Languages", p).transform;
@@ -234,7 +232,7 @@ public static class MenuScene
 
     static void Cases(Transform p, MenuHandler menu)
     {
-        Label("CaseBalance2", p, "");
+        B.Text("CaseBalance2", p, "");
         B.Button("OpenCasesBtn", p, "Open Cases", () => menu.openMenu("Case"));
         B.Button("BackBtn", p, "Back", () => menu.back());
     }
@@ -245,24 +243,24 @@ public static class MenuScene
     {
         Transform prompt = B.Ui("CasePrompt", p).transform;
         cm.casePrompt = prompt.gameObject;
-        Label("CaseText", prompt, "");
+        B.Text("CaseText", prompt, "");
         Transform items = B.Ui("CaseItems", prompt).transform;
         for (int i = 0; i < 4; i++)
         {
             Transform slot = B.Image("CaseItem" + i, items).transform;
             cm.potItemsObjs[i] = slot;
             B.Image("Icon", slot);
-            Label("ItemName", B.Image("Banner", slot).transform, "");
+            B.Text("ItemName", B.Image("Banner", slot).transform, "");
         }
         Transform bottom = B.Ui("CaseBottom", prompt).transform;
         cm.caseBottom = bottom.gameObject;
         B.Button("OpenBtn", bottom, "Open Case", () => cm.openCase());
         B.Button("BuyCasesBtn", bottom, "Buy Cases", () => cm.openBuyCases());
-        Label("RerollLabel", bottom, "Reroll the prizes");
+        B.Text("RerollLabel", bottom, "Reroll the prizes");
         B.Image("Divider", bottom);
         B.Image("Frame", bottom);
         B.Button("RerollBtn", bottom, "Watch a video to reroll", () => cm.rerollPotentialItems(), false);
-        Label("NoVideo", bottom, "No video available");
+        B.Text("NoVideo", bottom, "No video available");
 
         cm.caseAction = B.Ui("CaseAction", p, false);
         B.Rect("Strip", cm.caseAction.transform, 0, 0, 1428, 119);
@@ -270,14 +268,14 @@ public static class MenuScene
 
         cm.caseWin = B.Ui("CaseWin", p, false);
         B.Image("Prize", cm.caseWin.transform);
-        Label("WinText", cm.caseWin.transform, "");
+        B.Text("WinText", cm.caseWin.transform, "");
         B.Button("ContinueBtn", cm.caseWin.transform, "Continue", () => cm.continueDialogue());
 
         cm.backButton = B.Button("BackBtn", p, "Back", () => menu.back()).gameObject;
         // Moved in and out of view by its animation ("open"/"close" triggers).
         cm.buyCases = B.Ui("BuyCases", p);
         cm.buyCases.AddComponent<Animator>();
-        Label("BuyCasesText", cm.buyCases.transform, "More cases: 5 for 100 coins");
+        B.Text("BuyCasesText", cm.buyCases.transform, "More cases: 5 for 100 coins");
         B.Button("CloseBuyBtn", cm.buyCases.transform, "Close", () => cm.closeBuyCases());
     }
 
@@ -291,7 +289,7 @@ public static class MenuScene
         sc.headPos = new Vector3(0, 1.6f, -2);
         sc.bodyPos = new Vector3(0, 1, -2.5f);
         sc.legsPos = new Vector3(0, 0.4f, -2.5f);
-        sc.partText = Label("PartText", p, "Select a Part");
+        sc.partText = B.Text("PartText", p, "Select a Part");
         Transform sections = B.Ui("Sections", p).transform;
         sc.partsBtn = sections;
         foreach (var s in SkinParts)
@@ -355,8 +353,8 @@ public static class MenuScene
 
     static void Friends(Transform p, MenuHandler menu, SocialControl social)
     {
-        Label("FriendCount", p, "");
-        Label("YourUserID", p, "");
+        B.Text("FriendCount", p, "");
+        B.Text("YourUserID", p, "");
         Transform window = B.Ui("FriendWindow", p).transform;
         B.Rect("FriendContent", B.Ui("FriendsTab", window).transform, 0, 0, 412, 100);
         B.Rect("RequestContent", B.Ui("RequestsTab", window).transform, 0, 0, 412, 100);
@@ -366,8 +364,8 @@ public static class MenuScene
         B.Button("ClaimBtn", p, "Claim Code", () => social.checkCode(code));
         GameObject del = B.Ui("DeleteFriendWindow", p, false);
         social.deleteFriendWindow = del;
-        Label("DeleteFriendQuestion", del.transform, "Remove this friend?");
-        Label("DeleteFriendName", del.transform, "");
+        B.Text("DeleteFriendQuestion", del.transform, "Remove this friend?");
+        B.Text("DeleteFriendName", del.transform, "");
         B.Button("ConfirmDeleteBtn", del.transform, "Remove", () => { del.SetActive(false); social.removeFriend(); });
         B.Button("CancelDeleteBtn", del.transform, "Cancel", () => del.SetActive(false));
         B.Button("BackBtn", p, "Back", () => menu.openMenu("Main"));
@@ -389,12 +387,12 @@ public static class MenuScene
     /// and mode changes run setMaxPlayers and setMapDropdown as their change bindings.</summary>
     static void CreateRoom(Transform p, MenuHandler menu)
     {
-        Label("RoomNameLabel", p, "Room name");
+        B.Text("RoomNameLabel", p, "Room name");
         B.Input("InputField", p);
         Slider max = B.Ui("Slider", p).AddComponent<Slider>();
         max.value = 8;
         Commands.Bind(max.gameObject, () => menu.setMaxPlayers());
-        Label("MaxPlayers", p, "Max players: (8)");
+        B.Text("MaxPlayers", p, "Max players: (8)");
         Dropdown gm = B.Ui("Gamemodes", p).AddComponent<Dropdown>();
         foreach (string m in ModeNames) gm.options.Add(new Dropdown.OptionData(m));
         Commands.Bind(gm.gameObject, () => menu.setMapDropdown());

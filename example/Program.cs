@@ -78,8 +78,9 @@ public static class Program
         bool echo = script != null || Console.IsInputRedirected;
         while (!Commands.Quit)
         {
+            // One command between two frames, so what it started (destroys, loads, Start) has happened by the next.
             string line;
-            while (!Commands.Quit && lines.TryTake(out line))
+            if (lines.TryTake(out line))
             {
                 if (echo) Console.WriteLine("> " + line);
                 string r = Commands.Run(line);
