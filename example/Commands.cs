@@ -30,7 +30,7 @@ public static class Commands
     }
 
     public const string Help = "commands: press <obj> | call <obj> <Component>.<method> [args] (or .<field> to read it) | type <obj> <text> | slider <obj> <v> | " +
-        "dropdown <obj> <i> | joy <h> <v> | look <dx> <dy> | fire down|up | key <KeyCode> [down|up] | mouse <x> <y> | wait <s> | screen | quit";
+        "dropdown <obj> <i> | joy <h> <v> | look <dx> <dy> | fire down|up | key <KeyCode> [down|up] | mouse <x> <y> | load <scene> | wait <s> | screen | quit";
 
     public static string Run(string line)
     {
@@ -48,6 +48,7 @@ public static class Commands
                         return "";
                     }
                 case "call": return Call(a);
+                case "load": EngineHost.LoadScene(a[1]); return "";
                 case "type":
                     {
                         Need(a, 1, typeof(InputField)).GetComponent<InputField>().text = Rest(line, 2);

@@ -66,15 +66,17 @@ public static class MatchScene
         global::Build.Obj("GameSetup").AddComponent<GameSetup>();
     }
 
-    /// <summary>Ground, four walls, a row of spawn points, an ammo and a health pickup.</summary>
+    /// <summary>Ground, ceiling, four walls, a row of spawn points, an ammo and a health pickup.</summary>
     static void Arena(string mapName)
     {
         GameObject map = global::Build.Obj(mapName);
+        // Closed all round: the weapons take the first of a shot's hits, so every shot must hit something.
         Box("Ground", map, new Vector3(0, -0.5f, 0), new Vector3(60, 1, 60));
-        Box("Wall", map, new Vector3(0, 2.5f, 30), new Vector3(60, 6, 1));
-        Box("Wall", map, new Vector3(0, 2.5f, -30), new Vector3(60, 6, 1));
-        Box("Wall", map, new Vector3(30, 2.5f, 0), new Vector3(1, 6, 60));
-        Box("Wall", map, new Vector3(-30, 2.5f, 0), new Vector3(1, 6, 60));
+        Box("Ceiling", map, new Vector3(0, 20.5f, 0), new Vector3(60, 1, 60));
+        Box("Wall", map, new Vector3(0, 10, 30), new Vector3(60, 21, 1));
+        Box("Wall", map, new Vector3(0, 10, -30), new Vector3(60, 21, 1));
+        Box("Wall", map, new Vector3(30, 10, 0), new Vector3(1, 21, 60));
+        Box("Wall", map, new Vector3(-30, 10, 0), new Vector3(1, 21, 60));
         foreach (float z in SpawnZ)
         {
             GameObject s = global::Build.Obj("Spawn", map.transform);

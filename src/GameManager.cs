@@ -325,7 +325,6 @@ public class GameManager : MonoBehaviour {
         }
     }
 
-    [PunRPC]
     public void wonCase (string player)
     {
         // Slot index is taken before the increment, so the first case goes at slot 0.
@@ -471,7 +470,7 @@ public class GameManager : MonoBehaviour {
             }
         }
         // Applied locally only, not broadcast, so other clients keep their own state.
-        updateGameState((int)GameState.InsufficientPlayers);
+        updateGameState((int)GameState.PostGame);
         gameShell.gameOver();
     }
 

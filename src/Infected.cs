@@ -107,7 +107,6 @@ public class Infected : GameShell
 		infectCountdown = true;
 	}
 
-	[PunRPC]
 	public void onInfection(string infectPlayer){
 
 		ChatManager.addMessage (infectPlayer + " has been infected!");

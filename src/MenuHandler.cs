@@ -40,6 +40,7 @@ public class MenuHandler : MonoBehaviour
 		}
 
 		GameManager.gameMode = "freeforall";
+		GameManager.survivalMode = false;
 
 		maps.Clear ();
 		maps.Add (new Map ("Warehouse", "Medium", new string[] { "freeforall", "teamdeathmatch", "infected" }));
