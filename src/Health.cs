@@ -53,6 +53,8 @@ public class Health : MonoBehaviour {
                 if (damageTaken < maxHealth)
                 {
                     damageTaken += Time.deltaTime * 1.5f;
+                    health = Mathf.Max(health, Mathf.Min(damageTaken, maxHealth));
+                    healthObj.transform.GetChild(Mathf.CeilToInt(health) - 1).gameObject.SetActive(true);
                 }
             }
             else
