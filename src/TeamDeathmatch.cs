@@ -169,6 +169,7 @@ public class TeamDeathmatch : GameShell {
 
     public override void setPlayerProperties(bool first) {
         if (first) {
+            this.first = false;
             PhotonPlayer thePlayer = PhotonNetwork.player;
             Hashtable hash = new Hashtable();
             hash.Add("team", this.assignTeam());

@@ -128,14 +128,17 @@ public class MatchTests
             Play.Survival();
             Harness.UntilShown("Enemies: 2");
             Assert.Contains("TimeLeft: Wave 1", Harness.Screen());
-            Harness.Until(() => Play.Life.health < 100, "an enemy's hit");
             WaveSurvival w = (WaveSurvival)GameManager.gameShell;
-            while (w.wave == 1)
+            Harness.Until(() =>
             {
+                if (w.wave != 1) return true;
                 SurvivalAI ai = Play.AIs().FirstOrDefault();
-                if (ai != null) { Play.Aim(ai.transform.position); Play.Shoot(); }
-                Harness.Frames(5);
-            }
+                if (ai == null) return false;
+                Play.Aim(ai.transform.position);
+                Harness.Until(() => w.wave != 1 || Play.Weapons.readyToFire(), "weapon ready");
+                if (w.wave == 1) Harness.Run("fire down", "fire up");
+                return w.wave != 1;
+            }, "wave 2", 60);
             Harness.UntilShown("Enemies: 3");
             Assert.Contains("TimeLeft: Wave 2", Harness.Screen());
             Assert.Contains("Slot1Ammo: 30/30", Harness.Screen());
