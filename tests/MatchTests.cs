@@ -129,6 +129,7 @@ public class MatchTests
             Harness.UntilShown("Enemies: 2");
             Assert.Contains("TimeLeft: Wave 1", Harness.Screen());
             WaveSurvival w = (WaveSurvival)GameManager.gameShell;
+            Play.Life.health = 100000;   // outlives wave 1's enemies; the next wave heals back to full
             Harness.Until(() =>
             {
                 if (w.wave != 1) return true;
