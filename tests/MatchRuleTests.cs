@@ -151,4 +151,26 @@ public class MatchRuleTests
         Assert.Equal(newLevel > level, Harness.Screen().Contains("RankPopupText: Rank " + newLevel));
         Assert.Contains("KillsText: Kills: 0/50", Harness.Screen());
     }
+
+    /// <summary>A player that spawned inside another walks out of it; a player moved by its position, as the network
+    /// moves remote players, still takes a pickup on this copy.</summary>
+    [Fact]
+    public void SharedSpawnWalksApartAndMovedPlayersTakePickups()
+    {
+        Play.NewPlayer();
+        try
+        {
+            Play.Survival();
+            Play.Still();
+            Transform other = PhotonNetwork.Instantiate("Player", Play.Me.position, Play.Me.rotation, 0).transform;
+            Vector3 start = Play.Me.position;
+            Harness.Run("joy 0 1", "wait 1", "joy 0 0");
+            Assert.True(Vector3.Distance(start, Play.Me.position) > 1, "moved out of the other player");
+            PickupBonus crate = UnityEngine.Object.FindObjectsOfType<PickupBonus>().First(p => p.type == PickupBonus.PickupType.Health);
+            other.position = crate.transform.position;
+            Harness.Frames(3);
+            Assert.True(crate.used);
+        }
+        finally { GameManager.survivalMode = false; }
+    }
 }

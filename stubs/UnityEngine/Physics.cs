@@ -135,21 +135,27 @@ namespace UnityEngine
 
         bool Solid(Collider c) => c != this && c.Usable && !c.isTrigger && c.transform.root != transform.root;
 
+        // A step is blocked when it goes deeper into a solid collider; one that leaves an overlap is allowed.
         bool Blocked(Vector3 offset)
+        {
+            foreach (Collider c in Physics.All())
+                if (Solid(c) && Depth(c, offset) > Math.Max(0, Depth(c, Vector3.zero))) return true;
+            return false;
+        }
+
+        // How far the controller, moved by offset, reaches into c (squared; not above zero when clear of it).
+        float Depth(Collider c, Vector3 offset)
         {
             Segment(out Vector3 a, out Vector3 b, out float r);
             a += offset + Vector3.up * stepOffset; b += offset;
             if (a.y > b.y) a = b;
-            foreach (Collider c in Physics.All())
+            float depth = float.NegativeInfinity;
+            for (int i = 0; i <= 4; i++)
             {
-                if (!Solid(c)) continue;
-                for (int i = 0; i <= 4; i++)
-                {
-                    Vector3 p = Vector3.Lerp(a, b, i / 4f);
-                    if ((c.Closest(p) - p).sqrMagnitude < r * r * 0.98f) return true;
-                }
+                Vector3 p = Vector3.Lerp(a, b, i / 4f);
+                depth = Math.Max(depth, r * r * 0.98f - (c.Closest(p) - p).sqrMagnitude);
             }
-            return false;
+            return depth;
         }
 
         public CollisionFlags Move(Vector3 motion)
@@ -192,7 +198,7 @@ namespace UnityEngine
             return flags;
         }
 
-        void Triggers()
+        internal void Triggers()
         {
             Segment(out Vector3 a, out Vector3 b, out float r);
             var now = new HashSet<Collider>();
@@ -347,6 +353,8 @@ namespace UnityEngine
                 }
                 if (!nested) rb.Step(dt);
             }
+            // Trigger entry for every controller, however it was moved (the network moves remote players).
+            foreach (Collider c in All()) if (c is CharacterController cc && c.Usable) cc.Triggers();
         }
     }
 
