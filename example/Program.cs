@@ -10,7 +10,7 @@ using UnityEngine;
 /// The start: builds the scenes, runs about 60 frames a second and executes typed commands between frames.
 ///   --data DIR          save folder (default ./data)
 ///   --server host:port  network relay (default: start one in-process on loopback)
-///   --social URL        social server base URL (default: start one in-process on loopback)
+///   --social URL        social server base URL (default: start one in-process on loopback, kept in DIR/social.json)
 ///   --script FILE       read commands from FILE first, then from standard input
 /// </summary>
 public static class Program
@@ -40,7 +40,7 @@ public static class Program
         if (social == null)
         {
             socialServer = new SocialServer.SocialHttpServer("127.0.0.1", 0,
-                new Dictionary<string, string> { { "FREECOINS", "coins-500" }, { "FREESKIN", "skin-Pistol-Gold" }, { "FREEGUN", "Sniper Rifle" } });
+                new Dictionary<string, string> { { "FREECOINS", "coins-500" }, { "FREESKIN", "skin-Pistol-Gold" }, { "FREEGUN", "Sniper Rifle" } }, Path.Combine(data, "social.json"));
             socialServer.Start();
             social = socialServer.BaseUrl;
         }

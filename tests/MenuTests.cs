@@ -169,6 +169,24 @@ public class MenuTests
     }
 
     [Fact]
+    public void M2_ReturningPlayerSignsInToTheStartsOwnSocialServer()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")), script = dir + ".txt";
+        string[] ids = new string[2];
+        for (int run = 0; run < 2; run++)
+        {
+            SocialControl.signedIn = false;
+            SocialControl.userId = "-1";
+            Commands.Quit = false;
+            File.WriteAllText(script, run == 0 ? "wait 3\ntype NameInput Alice\npress StartBtn\nwait 3\nquit\n" : "wait 3\nquit\n");
+            Program.Main(new[] { "--data", dir, "--script", script });
+            Assert.True(SocialControl.signedIn);
+            ids[run] = SocialControl.userId;
+        }
+        Assert.Equal(ids[0], ids[1]);
+    }
+
+    [Fact]
     public void M3_SettingsRenameRefusesCensoredWord()
     {
         string dir = Menu.NewPlayer();

@@ -1,5 +1,6 @@
 // Stand-in for the game's social (friends) server: users, friend requests, statuses with rooms, profile backups
 // and claim codes, kept in memory and served over HTTP on loopback to the POSTs the scripts' SocialControl makes.
+// Given a file, users and friend links are loaded from it at the start and written to it when they change.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 
 namespace SocialServer
@@ -22,27 +24,36 @@ namespace SocialServer
 
         class Link { public int From, To; public bool Accepted; }
 
+        class Saved { public List<User> Users; public List<Link> Links; }
+
         // 8x8 grey PNG shown until a user backs up a picture of their own.
         const string DefaultPic = "iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAYAAADED76LAAAAEklEQVR42mNoaGj4jw8zjAwFADU2n8GJEkJFAAAAAElFTkSuQmCC";
         const int MaxFriends = 40;
         // Clients refresh their status every 290 s; one not refreshed for longer is shown offline.
         static readonly TimeSpan StatusLifetime = TimeSpan.FromSeconds(300);
+        static readonly JsonSerializerOptions Json = new JsonSerializerOptions { IncludeFields = true };
 
         readonly string host;
         readonly Dictionary<string, string> claimCodes;
         readonly List<User> users = new List<User>();
         readonly List<Link> links = new List<Link>();
+        readonly string file;
+        string saved;
         HttpListener listener;
         Thread thread;
 
         public int Port { get; private set; }
         public string BaseUrl { get { return "http://" + host + ":" + Port + "/social/"; } }
 
-        public SocialHttpServer(string host, int port, IDictionary<string, string> claimCodes)
+        public SocialHttpServer(string host, int port, IDictionary<string, string> claimCodes, string file = null)
         {
             this.host = host;
             Port = port;
             this.claimCodes = new Dictionary<string, string>(claimCodes ?? new Dictionary<string, string>());
+            if ((this.file = file) == null || !File.Exists(file)) return;
+            var s = JsonSerializer.Deserialize<Saved>(saved = File.ReadAllText(file), Json);
+            users.AddRange(s.Users);
+            links.AddRange(s.Links);
         }
 
         public void Start()
@@ -78,7 +89,12 @@ namespace SocialServer
                 {
                     string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
                     string reply;
-                    lock (users) reply = Handle(Path.GetFileName(ctx.Request.Url.AbsolutePath), ParseForm(body));
+                    lock (users)
+                    {
+                        reply = Handle(Path.GetFileName(ctx.Request.Url.AbsolutePath), ParseForm(body));
+                        string now = file == null ? null : JsonSerializer.Serialize(new Saved { Users = users, Links = links }, Json);
+                        if (now != saved) File.WriteAllText(file, saved = now);
+                    }
                     if (reply == null) ctx.Response.StatusCode = 404;
                     byte[] bytes = Encoding.UTF8.GetBytes(reply ?? "not found");
                     ctx.Response.ContentType = "text/plain; charset=utf-8";
