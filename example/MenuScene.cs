@@ -32,14 +32,13 @@ public static class MenuScene
         ("Extended Mags", "Perk", 0, 8), ("Extra Equipment", "Perk", 0, 12), ("Juggernaut", "Perk", 0, 15),
         ("Blast Shield", "Perk", 0, 20), ("Martyrdom", "Perk", 0, 25),
         ("Default", "Skins2", 0, 1), ("Yellow Ninja", "Skins2", 100, 1), ("Soldier", "Skins2", 80, 1), ("Zombie", "Skins2", 120, 5),
-        ("Coin Booster", "Booster", 50, 1), ("XP Booster", "Booster", 50, 1),
     };
 
     /// <summary>Weapon skins every gun (not grenades) carries in the store: name, cost, found only in cases.</summary>
     static readonly (string name, int cost, bool caseOnly)[] Skins = { ("Gold", 100, false), ("Camo", 50, false), ("Arctic", 120, true) };
 
     /// <summary>Store tabs: label and the type populateContent lists.</summary>
-    static readonly string[] StoreTypes = { "Primary", "Secondary", "Melee", "Equipment", "Perk", "Skins2", "WeaponSkin", "Booster" };
+    static readonly string[] StoreTypes = { "Primary", "Secondary", "Melee", "Equipment", "Perk", "Skins2", "WeaponSkin" };
 
     static readonly string[] Modes = { "freeforall", "teamdeathmatch", "infected" };
     static readonly string[] ModeNames = { "Free For All", "Team Deathmatch", "Infected" };
@@ -59,14 +58,14 @@ public static class MenuScene
         GameObject scripts = B.Obj("Scripts");
         Util util = scripts.AddComponent<Util>();
         StoreManager store = scripts.AddComponent<StoreManager>();
+        SocialControl social = scripts.AddComponent<SocialControl>();
+        social.mainMenu = true;
         Saving saving = scripts.AddComponent<Saving>();
         saving.key = "menu-save-key";
         MainMenu mainMenu = scripts.AddComponent<MainMenu>();
         CaseManager cases = scripts.AddComponent<CaseManager>();
         MenuHandler menu = scripts.AddComponent<MenuHandler>();
         SkinCreator skin = scripts.AddComponent<SkinCreator>();
-        SocialControl social = scripts.AddComponent<SocialControl>();
-        social.mainMenu = true;
         scripts.AddComponent<Global>();
 
         GameObject cam = B.Obj("Main Camera");
@@ -120,19 +119,13 @@ public static class MenuScene
         {
             GameObject go = B.Obj(c.name, root);
             bool weapon = c.type == "Primary" || c.type == "Secondary" || c.type == "Melee" || c.type == "Equipment";
-            StoreItem item = weapon ? go.AddComponent<StoreWeapon>() : c.type == "Booster" ? go.AddComponent<StoreBooster>() : go.AddComponent<StoreItem>();
+            StoreItem item = weapon ? go.AddComponent<StoreWeapon>() : go.AddComponent<StoreItem>();
             item.name = c.name;
             item.type = c.type;
             item.cost = c.cost;
             item.levelUnlocked = c.level;
             item.levelUnlockable = c.level > 1;
             item.desc = c.type + " " + c.name;
-            if (item is StoreBooster booster)
-            {
-                booster.boosterType = c.name.StartsWith("XP") ? StoreBooster.BoosterType.XP : StoreBooster.BoosterType.Coin;
-                booster.value = 2;
-                booster.extra = "x2 for one match";
-            }
             if (!weapon) continue;
             // Saving reads the skins off the weapon's first child (a grenade's holds none).
             GameObject skins = B.Obj("Skins", go.transform);
@@ -234,7 +227,7 @@ public static class MenuScene
     {
         B.Text("CaseBalance2", p, "");
         B.Button("OpenCasesBtn", p, "Open Cases", () => menu.openMenu("Case"));
-        B.Button("BackBtn", p, "Back", () => menu.back());
+        B.Button("BackBtn", p, "Back", () => menu.openMenu("Main"));
     }
 
     /// <summary>The case screen: the prompt with the four prizes ("CaseItems") and the buy area (children 5 and 6:
@@ -378,7 +371,7 @@ public static class MenuScene
         menu.loadingRooms = B.Text("LoadingRooms", p, "Loading rooms...").gameObject;
         menu.buttons = B.Ui("RoomButtons", p);
         B.Button("JoinBtn", menu.buttons.transform, "Join", () => menu.joinRoom());
-        B.Button("NewRoomBtn", menu.buttons.transform, "Create Room", () => menu.openMenu("CreateRoom"));
+        B.Button("NewRoomBtn", menu.buttons.transform, "Create Room", () => menu.openMenuNoBack("CreateRoom"));
         B.Button("RefreshBtn", menu.buttons.transform, "Refresh", () => menu.showRooms());
         B.Button("BackBtn", p, "Back", () => menu.back());
     }
@@ -399,7 +392,7 @@ public static class MenuScene
         Dropdown maps = B.Ui("Maps", p).AddComponent<Dropdown>();
         foreach (string m in FfaMaps) maps.options.Add(new Dropdown.OptionData(m));
         B.Button("CreateBtn", p, "Create", () => menu.createRoom());
-        B.Button("BackBtn", p, "Back", () => menu.back());
+        B.Button("BackBtn", p, "Back", () => menu.openMenuNoBack("RoomList"));
     }
 
     static void PickMap(Transform p, MenuHandler menu)

@@ -92,11 +92,11 @@ public class StoreManager : MonoBehaviour
 
 	/// <summary>
 	/// Unowned items cheaper than cost, of the kinds a case can award and the save keeps: weapons,
-	/// weapon skins and characters.
+	/// skins of owned weapons and characters.
 	/// </summary>
 	public static List<StoreItem> notOwnedUnder(int cost)
 	{
-		return storeItems.FindAll(item => !item.owned && item.cost < cost && (item is StoreWeapon || item.type == "WeaponSkin" || item.type == "Skins2"));
+		return storeItems.FindAll(item => !item.owned && item.cost < cost && (item is StoreWeapon || item.type == "WeaponSkin" && item.parent.owned || item.type == "Skins2"));
 	}
 
 	public static bool ownsAllOfType(string type)
@@ -106,7 +106,7 @@ public class StoreManager : MonoBehaviour
 
 	public static StoreItem randomNotOwned(string type)
 	{
-		return randomOf(storeItems.FindAll(item => item.type == type && !item.owned));
+		return randomOf(storeItems.FindAll(item => item.type == type && !item.owned && (item.parent == null || item.parent.owned)));
 	}
 
 	public static StoreItem randomOfType(string type)
@@ -173,10 +173,6 @@ public class StoreManager : MonoBehaviour
 	/// </summary>
 	private Sprite getIcon(StoreItem item)
 	{
-		if (item is StoreBooster && ((StoreBooster)item).icon != null)
-		{
-			return ((StoreBooster)item).icon;
-		}
 		if (item.type == "WeaponSkin")
 		{
 			return Resources.Load<Sprite>(item.parent.name.Replace(" ", string.Empty) + "_" + item.name.Replace(" ", string.Empty));

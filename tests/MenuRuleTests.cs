@@ -85,6 +85,7 @@ public class MenuRuleTests
         Assert.Equal("4,25 Coins,25,", CaseItem.createCoins(25).serialize());
         string dir = Menu.NewPlayer();
         Assert.Equal("2,Camo,1,Pistol", CaseItem.fromStoreItem(StoreManager.getWeaponSkin("Pistol", "Camo")).serialize());
+        Assert.All(StoreManager.notOwnedUnder(149).Concat(Enumerable.Range(0, 20).Select(i => StoreManager.randomNotOwned("WeaponSkin"))), i => Assert.True(i.parent == null || i.parent.owned));
         string[] prizes = CaseManager.instance.potItems.Select(p => p.serialize()).ToArray();
         Menu.Launch(dir);
         Harness.UntilShown("Rank: 1");
@@ -211,5 +212,18 @@ public class MenuRuleTests
         for (int i = 0; i < 40; i++) SocialControl.instance.friends.Add(new Friend(1000 + i, "", 1, "F" + i, "", 0, 1));
         Harness.Run("type FriendID 1", "press AddBtn");
         Menu.Says("Your friends list is full");
+    }
+
+    [Fact]
+    public void FriendSeesNameBackedUpAfterMatch()
+    {
+        Menu.NewPlayer("Alice");
+        Harness.Run("press PlayBtn", "press Farm");
+        Harness.UntilShown("Waiting for players...");
+        Harness.Run("press MenuBtn", "press LeaveBtn");
+        Harness.UntilShown("Rank: 1");
+        string[] friend = Menu.Post("create-user.php").Split(':');
+        Assert.Equal("5", Menu.Post("add-friend.php", "hash", friend[1], "userid", friend[0], "otherid", SocialControl.userId));
+        Harness.Until(() => Menu.Post("get-friends.php", "hash", friend[1], "userid", friend[0]).Split(':')[3] == "Alice", "Alice's name backed up");
     }
 }

@@ -447,6 +447,14 @@ public class MenuTests
         Harness.Run("press SettingsBtn", "press BackBtn");
         Assert.True(Menu.Shown("PlayBtn"));
         Assert.False(Menu.Shown("SaveBtn"));
+        Harness.Run("press CasesBtn", "press OpenCasesBtn", "press BackBtn", "press BackBtn");
+        Assert.Equal("Main", MenuHandler.instance.currentMenu);
+        Harness.Run("press BrowseBtn");
+        Harness.Until(() => Menu.Shown("NewRoomBtn"), "room list");
+        Harness.Run("press NewRoomBtn", "press BackBtn");
+        Harness.Until(() => Menu.Shown("NewRoomBtn"), "room list again");
+        Harness.Run("press BackBtn");
+        Assert.Equal(("Main", 0.0), (MenuHandler.instance.currentMenu, PhotonNetwork.time));
         TextWriter console = Console.Out;
         StringWriter output = new StringWriter();
         Console.SetOut(output);
