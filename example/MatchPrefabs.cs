@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The prefabs the match scripts load by name (Resources.Load, PhotonNetwork.Instantiate): players, AI, ragdoll,
-/// game manager, grenades, dropped gun and the scoreboard / case list pieces.
+/// game manager, grenades and the scoreboard / case list pieces.
 /// </summary>
 public static class MatchPrefabs
 {
@@ -80,7 +80,6 @@ public static class MatchPrefabs
                 return g;
             });
         }
-        EngineHost.RegisterPrefab("DroppedGun", DroppedGunPrefab);
         EngineHost.RegisterPrefab("ScoreboardTeam", () =>
         {
             GameObject t = Build.Ui("ScoreboardTeam");
@@ -164,7 +163,8 @@ public static class MatchPrefabs
     /// The character rig the scripts walk by index: root/Body(0)/Armature(0)/Hips(0)/Spine(0)/Chest(0) is the
     /// "body" that pitches (its local y axis points to the world's right, so Rotate(0, a, 0) looks up or down);
     /// Chest/head/Main Camera (child 0, a MainCamera); Chest/r_arm/r_forearm(0)/r_hand(0)/one child per weapon;
-    /// Body/Mesh (child 1) the skinned mesh. A "Head" collider sits directly under the root (headshots).
+    /// Body/Mesh (child 1) the skinned mesh. A "Head" collider sits directly under the root (headshots), but not
+    /// on the ragdoll (no weapons): it stops no shots.
     /// </summary>
     static GameObject Character(string name, bool weapons, out Transform head, out Transform hand)
     {
@@ -190,6 +190,7 @@ public static class MatchPrefabs
         arm.localRotation = Quaternion.Euler(0, 0, 90);
         hand = Build.Obj("r_hand", Build.Obj("r_forearm", arm).transform).transform;
         if (weapons) foreach (Gun g in Guns) Weapon(g, hand);
+        if (!weapons) return root;
         SphereCollider hc = Build.Obj("Head", root.transform).AddComponent<SphereCollider>();
         hc.center = new Vector3(0, 0.7f, 0);
         hc.radius = 0.35f;
@@ -228,20 +229,5 @@ public static class MatchPrefabs
                 ws.name = s;
                 ws.texture = Resources.Load<Texture>(g.obj + "_" + s);
             }
-    }
-
-    static GameObject DroppedGunPrefab()
-    {
-        GameObject d = new GameObject("DroppedGun");
-        d.AddComponent<PhotonView>();
-        d.AddComponent<DroppedGun>();
-        Build.Obj("Gun", d.transform).AddComponent<MeshRenderer>();
-        foreach (string s in SkinNames)
-        {
-            WeaponSkin ws = d.AddComponent<WeaponSkin>();
-            ws.name = s;
-            ws.textures = new Texture[] { Resources.Load<Texture2D>("Dropped_" + s) };
-        }
-        return d;
     }
 }

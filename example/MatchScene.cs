@@ -215,22 +215,12 @@ public static class MatchScene
         Transform settings = Panel("SettingsMenu", menu).transform;
         GameObject sens = global::Build.Ui("Sensitivity", settings);
         sens.AddComponent<Slider>();
-        Commands.Bind(sens, () =>
-        {
-            float v = sens.GetComponent<Slider>().value;
-            PlayerPrefs.SetFloat("sensitivity", v);
-            if (GameManager.gameShell != null && GameManager.gameShell.localPlayer != null)
-                GameManager.gameShell.localPlayer.GetComponent<TouchControl>().sensitivity = v;
-        });
+        Commands.Bind(sens, () => GameManager.gameShell.setSensitivity(sens.GetComponent<Slider>().value));
         GameObject quality = global::Build.Ui("Quality", settings);
         Dropdown dd = quality.AddComponent<Dropdown>();
         dd.options.Add(new Dropdown.OptionData("High"));
         dd.options.Add(new Dropdown.OptionData("Low"));
-        Commands.Bind(quality, () =>
-        {
-            Saving.setValue("quality", "" + quality.GetComponent<Dropdown>().value);
-            Saving.saveGame(false);
-        });
+        Commands.Bind(quality, () => GameManager.gameShell.setQuality(quality.GetComponent<Dropdown>().value));
         Btn("SettingsBtn", menu, "Settings", () => settings.gameObject.SetActive(true));
         Btn("ResumeBtn", menu, "Resume", () => menu.gameObject.SetActive(false));
         Btn("LeaveBtn", menu, "Leave", () => PhotonNetwork.Disconnect());

@@ -60,8 +60,8 @@ public class AutomaticShotgun : Weapon
                     }
                     // Beyond range, factor drops by range/distance clamped to 0.5..1. For example,
                     // range 20 at distance 30 subtracts 0.667. Factor is shared by all pellets, so
-                    // every far pellet lowers it again.
-                    factor -= Mathf.Clamp(range / distance, 0.5f, 1f);
+                    // every far pellet lowers it again, but never below 0.
+                    factor = Mathf.Max(0f, factor - Mathf.Clamp(range / distance, 0.5f, 1f));
                 }
                 float headMultiplication = 1f;
                 if (target.name.Equals("Head"))

@@ -258,6 +258,20 @@ public abstract partial class GameShell : MonoBehaviour
         Debug.LogWarning("GAME SHELL READY");
     }
 
+    //pause menu settings, read back by Start
+    public void setSensitivity(float value)
+    {
+        PlayerPrefs.SetFloat("sensitivity", value);
+        if (localPlayer != null)
+            localPlayer.GetComponent<TouchControl>().sensitivity = value;
+    }
+
+    public void setQuality(int value)
+    {
+        Saving.setValue("quality", "" + value);
+        Saving.saveGame(false);
+    }
+
     #endregion
 
     #region update

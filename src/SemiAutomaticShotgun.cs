@@ -56,8 +56,8 @@ public class SemiAutomaticShotgun : Weapon
                         return true;
                     }
                     // Factor is shared across pellets, and each out-of-range pellet subtracts
-                    // range/distance clamped to 0.5..1 again.
-                    factor -= Mathf.Clamp(range / distance, 0.5f, 1f);
+                    // range/distance clamped to 0.5..1 again, stopping at 0.
+                    factor = Mathf.Max(0f, factor - Mathf.Clamp(range / distance, 0.5f, 1f));
                 }
                 float headMultiplication = 1f;
                 if (target.name.Equals("Head"))

@@ -43,7 +43,8 @@ public class MatchRuleTests
     [InlineData("Special Forces Rifle", "Slot2", 40, 5.625)]   // beyond: times 1 - 25/40
     [InlineData("Sniper Rifle", "ScopeBtn", 45, 60)]           // the sniper rifle has no falloff
     [InlineData("Special Forces Rifle", "Slot3", 3, 0)]        // the axe reaches 2.5 m
-    [InlineData("Pump Shotgun", "Slot1", 12, 0)]               // beyond 10 m every pellet's falloff adds up past zero
+    [InlineData("Pump Shotgun", "Slot1", 12, 0)]               // beyond 10 m the pellets' falloff stops at zero: no heal
+    [InlineData("Auto Shotgun", "Slot1", 17, 0)]
     public void DamageFallsOffBeyondRange(string primary, string button, float distance, float damage)
     {
         Play.NewPlayer("Alice", "call Scripts Saving.setValue perk none", "call Scripts Saving.setValue primary \"" + primary + "\"");
@@ -55,7 +56,7 @@ public class MatchRuleTests
             Play.Shoot();
             if (damage > 0) Harness.Until(() => target.health < 1000, "a hit");
             Harness.Frames(60);
-            Assert.Equal(damage, Math.Max(0, 1000 - target.health), 3);
+            Assert.Equal(damage, 1000 - target.health, 3);
         }
         finally { GameManager.survivalMode = false; }
     }
