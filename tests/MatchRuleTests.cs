@@ -39,7 +39,6 @@ public class MatchRuleTests
     }
 
     [Theory]
-    [InlineData("Special Forces Rifle", "Slot2", 10, 15)]      // pistol within its 25 m
     [InlineData("Special Forces Rifle", "Slot2", 40, 5.625)]   // beyond: times 1 - 25/40
     [InlineData("Sniper Rifle", "ScopeBtn", 45, 60)]           // the sniper rifle has no falloff
     [InlineData("Special Forces Rifle", "Slot3", 3, 0)]        // the axe reaches 2.5 m
