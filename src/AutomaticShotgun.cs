@@ -1,9 +1,10 @@
 using UnityEngine;
 using System.Collections;
+using System.Collections.Generic;
 
 /// <summary>
 /// Five-pellet shotgun. Pellets that hit players are added up and sent as one damage call per
-/// trigger pull.
+/// player hit in a trigger pull.
 /// </summary>
 public class AutomaticShotgun : Weapon
 {
@@ -22,8 +23,7 @@ public class AutomaticShotgun : Weapon
         }
         Vector3 direction = GameManager.gameShell.localCamera.forward;
         int bulletCount = 0;
-        Transform targetPlayer = null;
-        float factor = 1f;
+        Dictionary<Transform, float> targetDamage = new Dictionary<Transform, float>();
         // Each pellet adds its own random offset to the same direction vector, so the spread
         // builds up from pellet to pellet instead of being centred on the crosshair.
         for (int i = 0; i < 5; i++)
@@ -41,16 +41,17 @@ public class AutomaticShotgun : Weapon
             Vector3 point;
             RaycastHit hit = FindClosestHitObject2(ray, out point);
             target = hit.transform;
-            // A ray that hits the shooter's own body draws a full-range tracer and ends the whole
-            // pull here, before the clip is decremented.
-            if (target.root.Equals(GameManager.gameShell.localPlayer))
+            // A pellet that hits nothing, or only the shooter's own body, draws a full-range tracer
+            // and the pull goes on with the next pellet.
+            if (target == null || target.root.Equals(GameManager.gameShell.localPlayer))
             {
                 bulletController.shoot(bulletPos.position, bulletPos.position + direction.normalized * range, GameManager.gameShell.localCamera.rotation);
-                return true;
+                continue;
             }
             bulletController.shoot(bulletPos.position, point, bulletPos.rotation);
             if (target != null)
             {
+                float factor = 1f;
                 float distance = Vector3.Distance(target.position, GameManager.gameShell.localCamera.position);
                 if (distance > range)
                 {
@@ -58,10 +59,9 @@ public class AutomaticShotgun : Weapon
                     {
                         return true;
                     }
-                    // Beyond range, factor drops by range/distance clamped to 0.5..1. For example,
-                    // range 20 at distance 30 subtracts 0.667. Factor is shared by all pellets, so
-                    // every far pellet lowers it again, but never below 0.
-                    factor = Mathf.Max(0f, factor - Mathf.Clamp(range / distance, 0.5f, 1f));
+                    // Beyond range, the pellet's factor falls to range/distance clamped to 0.5..1.
+                    // For example, range 20 at distance 30 leaves 0.667.
+                    factor = Mathf.Clamp(range / distance, 0.5f, 1f);
                 }
                 float headMultiplication = 1f;
                 if (target.name.Equals("Head"))
@@ -78,26 +78,27 @@ public class AutomaticShotgun : Weapon
                 }
                 if (target.root.GetComponent<Health>() != null)
                 {
-                    // Hitting a teammate or yourself ends the whole pull with no damage sent and
-                    // no clip round used.
+                    // A pellet that hits a teammate or yourself does no damage; the other pellets
+                    // of the pull still count.
                     if (GameManager.gameShell.isTeamMode() && (GameManager.gameShell.playerTeam == target.root.GetComponent<Health>().team))
                     {
-                        return true;
+                        continue;
                     }
                     if (target.root.GetComponent<PhotonView>().owner.name.Equals(PhotonNetwork.playerName) && !GameManager.survivalMode)
                     {
-                        return true;
+                        continue;
                     }
                     if (target.root.tag.Equals("Player"))
                     {
                         if (target.root.GetComponent<PhotonView>().owner.name.Equals(PhotonNetwork.playerName) && !GameManager.survivalMode)
                         {
-                            return true;
+                            continue;
                         }
                         target.root.GetComponent<Health>().redTimer = 0f;
-                        // Only the last player hit is kept, but pellets that land on any player
-                        // count toward the damage sent to that one.
-                        targetPlayer = target.root;
+                        // Each player hit adds up the damage of its own pellets, head bonus included.
+                        float sum;
+                        targetDamage.TryGetValue(target.root, out sum);
+                        targetDamage[target.root] = sum + damage * factor * (GameManager.hollow ? 1.1f : 1f) * headMultiplication;
                         bulletCount++;
                     }
                 }
@@ -112,10 +113,13 @@ public class AutomaticShotgun : Weapon
         }
         if (bulletCount > 0)
         {
-            // Damage is damage × factor × (1.1 with hollow) × pellet hits. For example, 10 damage
-            // with 4 hits at factor 1 gives 40. The RPC goes only to the owner of the target's
-            // view.
-            targetPlayer.GetComponent<PhotonView>().RPC("takeDamage", targetPlayer.GetComponent<PhotonView>().owner, damage * factor * (GameManager.hollow ? 1.1f : 1f) * bulletCount, PhotonNetwork.playerName, false);
+            // Each pellet does damage × factor × (1.1 with hollow) × head bonus. For example, 10
+            // damage with 4 body hits at factor 1 gives 40. Each RPC goes only to the owner of
+            // that target's view.
+            foreach (KeyValuePair<Transform, float> pair in targetDamage)
+            {
+                pair.Key.GetComponent<PhotonView>().RPC("takeDamage", pair.Key.GetComponent<PhotonView>().owner, pair.Value, PhotonNetwork.playerName, false);
+            }
             if (GameManager.survivalMode)
             {
                 ((WaveSurvival)GameManager.gameShell).shotsHit += 1;

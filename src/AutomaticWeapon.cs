@@ -44,8 +44,9 @@ public class AutomaticWeapon : Weapon
         Vector3 point;
         RaycastHit hit = FindClosestHitObject2(ray, out point);
         target = hit.transform;
-        // A ray that hits the shooter's own body draws a full-range tracer and stops processing.
-        if (target.root.Equals(GameManager.gameShell.localPlayer))
+        // A ray that hits nothing, or only the shooter's own body, draws a full-range tracer and stops
+        // processing.
+        if (target == null || target.root.Equals(GameManager.gameShell.localPlayer))
         {
             bulletController.shoot(bulletPos.position, bulletPos.position + direction.normalized * range, GameManager.gameShell.localCamera.rotation);
             return true;
@@ -65,9 +66,9 @@ public class AutomaticWeapon : Weapon
                 {
                     return true;
                 }
-                // Beyond range, factor drops by range/distance clamped to 0.5..1. For example,
-                // range 20 at distance 40 leaves factor 0.5.
-                factor -= Mathf.Clamp(range / distance, 0.5f, 1f);
+                // Beyond range, factor falls to range/distance clamped to 0.5..1. For example,
+                // range 20 at distance 30 leaves factor 0.667, and at distance 40 or more 0.5.
+                factor = Mathf.Clamp(range / distance, 0.5f, 1f);
             }
             float headMultiplication = 1f;
             if (target.name.Equals("Head"))

@@ -30,8 +30,9 @@ public class BurstFireWeapon : Weapon
         Vector3 point;
         RaycastHit hit = FindClosestHitObject2(ray, out point);
         target = hit.transform;
-        // A ray that hits the shooter's own body draws a full-range tracer and stops processing.
-        if (target.root.Equals(GameManager.gameShell.localPlayer))
+        // A ray that hits nothing, or only the shooter's own body, draws a full-range tracer and stops
+        // processing.
+        if (target == null || target.root.Equals(GameManager.gameShell.localPlayer))
         {
             bulletController.shoot(bulletPos.position, bulletPos.position + direction.normalized * range, GameManager.gameShell.localCamera.rotation);
             return true;
@@ -47,9 +48,9 @@ public class BurstFireWeapon : Weapon
                 {
                     return true;
                 }
-                // Beyond range, factor drops by range/distance clamped to 0.5..1. Melee returned
+                // Beyond range, factor falls to range/distance clamped to 0.5..1. Melee returned
                 // just above, so this applies to ranged shots only.
-                factor -= Mathf.Clamp(range / distance, 0.5f, 1f);
+                factor = Mathf.Clamp(range / distance, 0.5f, 1f);
             }
             float headMultiplication = 1f;
             if (target.name.Equals("Head"))

@@ -1,8 +1,10 @@
 using UnityEngine;
 using System.Collections;
+using System.Collections.Generic;
 
 /// <summary>
-/// Five-pellet shotgun. Pellets that hit players are summed into one damage RPC per trigger pull.
+/// Five-pellet shotgun. Pellets that hit players are summed into one damage RPC per player hit in
+/// a trigger pull.
 /// </summary>
 public class SemiAutomaticShotgun : Weapon
 {
@@ -21,8 +23,7 @@ public class SemiAutomaticShotgun : Weapon
         }
         Vector3 direction = GameManager.gameShell.localCamera.forward;
         int bulletCount = 0;
-        Transform targetPlayer = null;
-        float factor = 1f;
+        Dictionary<Transform, float> targetDamage = new Dictionary<Transform, float>();
         // The random offsets build up on one shared direction vector, so the spread widens with
         // each pellet.
         for (int i = 0; i < 5; i++)
@@ -38,16 +39,17 @@ public class SemiAutomaticShotgun : Weapon
             Vector3 point;
             RaycastHit hit = FindClosestHitObject2(ray, out point);
             target = hit.transform;
-            // A self-hit draws a full-range tracer and ends the whole pull with no clip round
-            // used.
-            if (target.root.Equals(GameManager.gameShell.localPlayer))
+            // A pellet that hits nothing, or only the shooter, draws a full-range tracer and the
+            // pull goes on with the next pellet.
+            if (target == null || target.root.Equals(GameManager.gameShell.localPlayer))
             {
                 bulletController.shoot(bulletPos.position, bulletPos.position + direction.normalized * range, GameManager.gameShell.localCamera.rotation);
-                return true;
+                continue;
             }
             bulletController.shoot(bulletPos.position, point, bulletPos.rotation);
             if (target != null)
             {
+                float factor = 1f;
                 float distance = Vector3.Distance(target.position, GameManager.gameShell.localCamera.position);
                 if (distance > range)
                 {
@@ -55,9 +57,8 @@ public class SemiAutomaticShotgun : Weapon
                     {
                         return true;
                     }
-                    // Factor is shared across pellets, and each out-of-range pellet subtracts
-                    // range/distance clamped to 0.5..1 again, stopping at 0.
-                    factor = Mathf.Max(0f, factor - Mathf.Clamp(range / distance, 0.5f, 1f));
+                    // An out-of-range pellet's factor falls to range/distance clamped to 0.5..1.
+                    factor = Mathf.Clamp(range / distance, 0.5f, 1f);
                 }
                 float headMultiplication = 1f;
                 if (target.name.Equals("Head"))
@@ -72,25 +73,27 @@ public class SemiAutomaticShotgun : Weapon
                 }
                 if (target.root.GetComponent<Health>() != null)
                 {
-                    // Hitting a teammate or yourself ends the whole pull with no damage sent and
-                    // no ammo used.
+                    // A pellet that hits a teammate or yourself does no damage; the other pellets
+                    // of the pull still count.
                     if (GameManager.gameShell.isTeamMode() && (GameManager.gameShell.playerTeam == target.root.GetComponent<Health>().team))
                     {
-                        return true;
+                        continue;
                     }
                     if (target.root.GetComponent<PhotonView>().owner.name.Equals(PhotonNetwork.playerName) && !GameManager.survivalMode)
                     {
-                        return true;
+                        continue;
                     }
                     if (target.root.tag.Equals("Player"))
                     {
                         if (target.root.GetComponent<PhotonView>().owner.name.Equals(PhotonNetwork.playerName) && !GameManager.survivalMode)
                         {
-                            return true;
+                            continue;
                         }
                         target.root.GetComponent<Health>().redTimer = 0f;
-                        // Only the last player hit receives the summed damage.
-                        targetPlayer = target.root;
+                        // Each player hit receives the summed damage of its own pellets.
+                        float sum;
+                        targetDamage.TryGetValue(target.root, out sum);
+                        targetDamage[target.root] = sum + damage * factor * (GameManager.hollow ? 1.1f : 1f) * headMultiplication;
                         bulletCount++;
                     }
                 }
@@ -103,9 +106,12 @@ public class SemiAutomaticShotgun : Weapon
         }
         if (bulletCount > 0)
         {
-            // Damage is damage × factor × (1.1 with hollow) × pellet hits. For example, 12 damage
-            // with 5 hits gives 60. It is sent to the owner of the target's view.
-            targetPlayer.GetComponent<PhotonView>().RPC("takeDamage", targetPlayer.GetComponent<PhotonView>().owner, damage * factor * (GameManager.hollow ? 1.1f : 1f) * bulletCount, PhotonNetwork.playerName, false);
+            // Each pellet does damage × factor × (1.1 with hollow) × head bonus. For example, 12
+            // damage with 5 body hits gives 60. Each sum is sent to the owner of that target's view.
+            foreach (KeyValuePair<Transform, float> pair in targetDamage)
+            {
+                pair.Key.GetComponent<PhotonView>().RPC("takeDamage", pair.Key.GetComponent<PhotonView>().owner, pair.Value, PhotonNetwork.playerName, false);
+            }
             if (GameManager.survivalMode)
             {
                 ((WaveSurvival)GameManager.gameShell).shotsHit += 1;

@@ -34,8 +34,9 @@ public class SemiAutomaticSniper : Weapon
         Vector3 point;
         RaycastHit hit = FindClosestHitObject2(ray, out point);
         target = hit.transform;
-        // A self-hit draws a full-range tracer. The round was already used.
-        if (target.root.Equals(GameManager.gameShell.localPlayer))
+        // A shot that hits nothing or only the shooter draws a full-range tracer. The round was already
+        // used.
+        if (target == null || target.root.Equals(GameManager.gameShell.localPlayer))
         {
             bulletController.shoot(bulletPos.position, bulletPos.position + direction.normalized * range, GameManager.gameShell.localCamera.rotation);
             return true;

@@ -52,10 +52,11 @@ public class SemiAutomaticWeapon : Weapon
         Vector3 point;
         RaycastHit hit = FindClosestHitObject2(ray, out point);
         target = hit.transform;
-        // Melee draws no tracer and skips the self-hit check.
+        // Melee draws no tracer and skips the self-hit check. A shot that hits nothing, or only the
+        // shooter, draws a full-range tracer.
         if (!melee)
         {
-            if (target.root.Equals(GameManager.gameShell.localPlayer))
+            if (target == null || target.root.Equals(GameManager.gameShell.localPlayer))
             {
                 bulletController.shoot(bulletPos.position, bulletPos.position + direction.normalized * range, GameManager.gameShell.localCamera.rotation);
                 return true;
@@ -74,8 +75,9 @@ public class SemiAutomaticWeapon : Weapon
                 {
                     return true;
                 }
-                // For example, range 10 at distance 15 subtracts 0.667, leaving factor 0.333.
-                factor -= Mathf.Clamp(range / distance, 0.5f, 1f);
+                // Factor falls to range/distance clamped to 0.5..1. For example, range 10 at
+                // distance 15 leaves factor 0.667.
+                factor = Mathf.Clamp(range / distance, 0.5f, 1f);
             }
             var headMultiplication = 1f;
             if (target.name.Equals("Head"))

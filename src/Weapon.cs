@@ -91,7 +91,7 @@ public abstract class Weapon : MonoBehaviour{
     {
         RaycastHit[] hits = Physics.RaycastAll(ray);
 
-        RaycastHit closestHit = hits[0];
+        RaycastHit closestHit = hits.Length > 0 ? hits[0] : new RaycastHit();
         float distance = -1;
         hitPoint = Vector3.zero;
 

@@ -144,14 +144,14 @@ public class WeaponControl : MonoBehaviour
         }
 
         // Reload
-        if(Input.GetKeyDown(KeyCode.R)) {
+        if(Input.GetKeyDown(KeyCode.R) && isLocal()) {
             if(timer < 0) {
                 reload();
             }
         }
 
 		// Shooting for PC
-		if(Input.GetKey(KeyCode.F)) {
+		if(Input.GetKey(KeyCode.F) && isLocal()) {
             if(timer < 0) {
                 fire();
             }
@@ -233,10 +233,9 @@ public class WeaponControl : MonoBehaviour
     }
     
     private IEnumerator slowSensitivy() {
-        float sensitivity = transform.GetComponent<TouchControl>().sensitivity;
         transform.GetComponent<TouchControl>().sensitivity = transform.GetComponent<TouchControl>().sensitivity / 1.5f;
         yield return new WaitForSeconds(6);
-        transform.GetComponent<TouchControl>().sensitivity = sensitivity;
+        transform.GetComponent<TouchControl>().sensitivity = transform.GetComponent<TouchControl>().sensitivity * 1.5f;
     }
 
     public void reloadBothWeapons() {
@@ -516,7 +515,7 @@ public class WeaponControl : MonoBehaviour
             else {
 
 				// Log stats
-				if(GameManager.survivalMode) {
+				if(GameManager.survivalMode && photonView.isMine && canFire) {
 					((WaveSurvival)GameManager.gameShell).shotsFired++;
 				}
 
@@ -642,7 +641,7 @@ public class WeaponControl : MonoBehaviour
 			yield return new WaitForSeconds(currentWeapon.clipInTime - timeSoFar);
 			sound3.Stop();
 			sound3.PlayOneShot(currentWeapon.clipIn);
-			timeSoFar += currentWeapon.clipInTime;
+			timeSoFar = currentWeapon.clipInTime;
 		}
 		if(currentWeapon.chamberTime > -1) {
 			yield return new WaitForSeconds(currentWeapon.chamberTime - timeSoFar);
@@ -712,7 +711,7 @@ public class WeaponControl : MonoBehaviour
 
 	//Makes gun flash when fired
 	private IEnumerator muzzleFlash() {
-		gunTransform.FindChild("MuzzleFlash").FindChild("Cube").GetComponent<MeshRenderer>().material.mainTexture = muzzleFlashes[UnityEngine.Random.Range(0, muzzleFlashes.Length - 1)];
+		gunTransform.FindChild("MuzzleFlash").FindChild("Cube").GetComponent<MeshRenderer>().material.mainTexture = muzzleFlashes[UnityEngine.Random.Range(0, muzzleFlashes.Length)];
 		gunTransform.FindChild("MuzzleFlash").FindChild("Cube").GetComponent<MeshRenderer>().enabled = true;
 		yield return new WaitForSeconds(0.07f);
 		gunTransform.FindChild("MuzzleFlash").FindChild("Cube").GetComponent<MeshRenderer>().enabled = false;

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -58,6 +59,12 @@ public class MatchJobTests
             Harness.Run("press Slot4");
             Harness.Frames(2);
             Assert.Equal("MarksmanRifle", Play.Weapons.currentWeaponName);
+
+            foreach (SurvivalAI ai in Play.AIs()) ai.GetComponent<Animator>().triggers?.Clear();
+            Harness.Until(() => Play.Weapons.readyToFire(), "ready");
+            Harness.Run("key F");   // the keyboard fires the local weapon only
+            Assert.Equal("9/7", Play.Text("Slot1Ammo"));
+            Assert.DoesNotContain(Play.AIs(), ai => ai.GetComponent<Animator>().triggers?.Contains("shoot") == true);
         }
         finally { GameManager.survivalMode = false; }
     }
@@ -136,7 +143,11 @@ public class MatchJobTests
             Harness.Until(() => Control.sensitivity < s, "flash");
             Assert.Equal(s / 1.5f, Control.sensitivity, 4);
             Assert.Equal(h, MyHealth.health, 3);
-            Harness.Until(() => Control.sensitivity == s, "recovered");
+            Harness.Run("wait 2", "call Player(Clone) WeaponControl.handleFlashbang");   // a second flash before the first wears off
+            Assert.Equal(s / 2.25f, Control.sensitivity, 4);
+            Harness.Run("wait 4.5");
+            Assert.Equal(s / 1.5f, Control.sensitivity, 4);
+            Harness.Until(() => Math.Abs(Control.sensitivity - s) < 1e-4f, "recovered");
         }
         finally { GameManager.survivalMode = false; }
     }

@@ -38,13 +38,17 @@ public class MatchRuleTests
         finally { GameManager.survivalMode = false; }
     }
 
+    /// <summary>Beyond its range a shot does damage times range / distance; the rows with a range
+    /// shorten it so that every shot lands (a shotgun's pellets at 2 m); each pellet does its own share.</summary>
     [Theory]
-    [InlineData("Special Forces Rifle", "Slot2", 40, 5.625)]   // beyond: times 1 - 25/40
-    [InlineData("Sniper Rifle", "ScopeBtn", 45, 60)]           // the sniper rifle has no falloff
-    [InlineData("Special Forces Rifle", "Slot3", 3, 0)]        // the axe reaches 2.5 m
-    [InlineData("Pump Shotgun", "Slot1", 12, 0)]               // beyond 10 m the pellets' falloff stops at zero: no heal
-    [InlineData("Auto Shotgun", "Slot1", 17, 0)]
-    public void DamageFallsOffBeyondRange(string primary, string button, float distance, float damage)
+    [InlineData("Special Forces Rifle", "Slot2", 40, 9.375)]       // the pistol: 15 times 25/40
+    [InlineData("Special Forces Rifle", "Slot1", 10, 9.600, 8f)]   // automatic: 12 times 8/10
+    [InlineData("Battle Rifle", "Slot1", 10, 33.598, 8f)]          // burst: three shots of 14 times 8/10
+    [InlineData("Sniper Rifle", "ScopeBtn", 45, 60)]               // the sniper rifle has no falloff
+    [InlineData("Special Forces Rifle", "Slot3", 3, 0)]            // the axe reaches 2.5 m
+    [InlineData("Pump Shotgun", "Slot1", 2, 47.940, 1.6f)]         // five pellets of 12 times 1.6/2.0025 (the eye is 0.1 m low)
+    [InlineData("Auto Shotgun", "Slot1", 2, 31.960, 1.6f)]
+    public void DamageFallsOffBeyondRange(string primary, string button, float distance, float damage, float range = 0)
     {
         Play.NewPlayer("Alice", "call Scripts Saving.setValue perk none", "call Scripts Saving.setValue primary \"" + primary + "\"");
         try
@@ -52,6 +56,7 @@ public class MatchRuleTests
             Play.Survival();
             Health target = Play.Target(distance);
             Harness.Run("press " + button);
+            if (range > 0) Play.Weapons.currentWeapon.range = range;
             Play.Shoot();
             if (damage > 0) Harness.Until(() => target.health < 1000, "a hit");
             Harness.Frames(60);

@@ -184,6 +184,15 @@ public class MatchTests
             Play.Shoot();
             Harness.Frames(30);
             Assert.Equal(gun, Play.Shown("BulletHole"));
+            if (!gun) return;
+            GameObject.Find("Ceiling").SetActive(false);   // a shot into open sky hits nothing: the round is used and shown
+            Harness.Run("look 0 200");
+            Assert.True(GameManager.gameShell.localCamera.forward.y > 0.5f);
+            Weapon w = Play.Weapons.currentWeapon;
+            int left = w.clipAmmo - (w is BurstFireWeapon ? 3 : 1);
+            Play.Shoot();
+            Harness.Frames(60);
+            Assert.Equal(left + "/" + w.ammo, Play.Text(button == "Slot2" ? "Slot2Ammo" : "Slot1Ammo"));
         }
         finally { GameManager.survivalMode = false; }
     }
