@@ -83,8 +83,9 @@ public class CaseManager : MonoBehaviour
 		if (opening)
 		{
 			// The strip keeps moving while still rolling, or while frame 1 lies outside the window
-			// from 97.2 to landing. It stops only once frame 1 drifts into that window.
-			if(rolling || caseObjs[1].GetComponent<RectTransform>().anchoredPosition.x >= landing || caseObjs[1].GetComponent<RectTransform>().anchoredPosition.x <= 97.2f)
+			// from 95.4, where the win band starts, to landing. It stops only once frame 1 drifts
+			// into that window.
+			if(rolling || caseObjs[1].GetComponent<RectTransform>().anchoredPosition.x >= landing || caseObjs[1].GetComponent<RectTransform>().anchoredPosition.x <= 95.4f)
 			{
 				if(timer > 0.2f)
 				{

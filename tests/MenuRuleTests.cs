@@ -102,6 +102,7 @@ public class MenuRuleTests
         string dir = Menu.NewPlayer();
         Harness.Run("press CasesBtn", "press OpenCasesBtn", "press OpenBtn");
         CaseManager.instance.caseItems[1] = new CaseItem(type, name, 25, weapon);
+        typeof(CaseManager).GetField("landing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(CaseManager.instance, 97.1f);
         Menu.FramesUntil(() => Menu.Shown("WinText"));
         if (type == CaseItem.Type.Coins) Assert.Equal("2130706457", Menu.Saved(dir)["coins"]);
         Menu.Launch(dir);
