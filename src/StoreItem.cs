@@ -26,7 +26,7 @@ public class StoreItem : MonoBehaviour
 	public StoreItem()
 	{
 	}
-	private void Start()
+	protected virtual void Start()
 	{
 		if (transform.childCount > 0)
 		{

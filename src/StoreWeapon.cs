@@ -20,8 +20,9 @@ public class StoreWeapon : StoreItem
 		name = transform.name;
 	}
 
-	private void Start()
+	protected override void Start()
 	{
+		base.Start();
 		name = transform.name;
 	}
 

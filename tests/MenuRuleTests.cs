@@ -85,6 +85,7 @@ public class MenuRuleTests
         Assert.Equal("4,25 Coins,25,", CaseItem.createCoins(25).serialize());
         string dir = Menu.NewPlayer();
         Assert.Equal("2,Camo,1,Pistol", CaseItem.fromStoreItem(StoreManager.getWeaponSkin("Pistol", "Camo")).serialize());
+        Assert.Contains(StoreManager.getWeaponSkin("Pistol", "Camo"), StoreManager.itemByName("Pistol").subItems);
         Assert.All(StoreManager.notOwnedUnder(149).Concat(Enumerable.Range(0, 20).Select(i => StoreManager.randomNotOwned("WeaponSkin"))), i => Assert.True(i.parent == null || i.parent.owned));
         string[] prizes = CaseManager.instance.potItems.Select(p => p.serialize()).ToArray();
         Menu.Launch(dir);
