@@ -268,6 +268,9 @@ public class SkinCreator : MonoBehaviour
 
     void Update()
     {
+        // A stroke ends when the pointer is lifted, so the next one may paint the last pixel again.
+        if (!Input.GetMouseButton(0))
+            lastPos = new Vector2(-1, -1);
         // Exponential ease toward dest, stopping within 0.1 units so Update does not keep nudging
         // the camera forever.
         if (Vector3.Distance(camera.position, dest) > 0.1f)

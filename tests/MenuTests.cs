@@ -299,10 +299,10 @@ public class MenuTests
         Harness.Run("press RedoBtn");
         Assert.Equal(Color.red, Head(1, 3));
         Harness.Run("press Brush3");
-        Paint(3, 4);
-        Assert.Equal(Color.white, Head(3, 4));
-        Harness.Run("press Color1", "press Brush4");
         Paint(1, 2);
+        Assert.Equal(Color.white, Head(1, 2));
+        Harness.Run("press Color1", "press Brush4");
+        Paint(3, 4);
         Assert.Equal(Color.red, SkinCreator.instance.colors[1]);
         Harness.Run("press Brush2");
         Paint(5, 5);
