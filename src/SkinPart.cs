@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 public class SkinPart
@@ -54,7 +55,7 @@ public class SkinPart
         {
             for (int j = 0; j < this.height; j++)
             {
-                textureScaled.SetPixels(i * num, j * num, num, num, texture.GetPixels(i, j, 1, 1));
+                textureScaled.SetPixels(i * num, j * num, num, num, Enumerable.Repeat(texture.GetPixel(i, j), num * num).ToArray());
             }
         }
         return textureScaled;

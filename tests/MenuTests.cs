@@ -304,6 +304,8 @@ public class MenuTests
         Harness.Run("press Color1", "press Brush4");
         Paint(3, 4);
         Assert.Equal(Color.red, SkinCreator.instance.colors[1]);
+        Texture2D big = SkinCreator.instance.sections[0].parts[0].getScaled(16, 16);
+        Assert.Equal(new[] { Color.red, Color.white }, new[] { big.GetPixel(7, 9), big.GetPixel(2, 4) });
         Harness.Run("press Brush2");
         Paint(5, 5);
         Assert.Equal(Color.red, Head(7, 7));
