@@ -9,9 +9,9 @@ using UnityEngine.UI;
 /// </summary>
 public static class MatchScene
 {
-    /// <summary>Every scene name the menu loads: its maps (Shipyard is loaded as "ShipYard" by quick play and under
-    /// its own name by a created room), the default "Office", and "test", the Connector test room.</summary>
-    public static string[] MapNames = { "Warehouse", "Sandstorm", "Factory", "Shipyard", "ShipYard", "Farm", "Forest", "Office", "test" };
+    /// <summary>Every scene name the menu loads: its maps (Shipyard is loaded as "ShipYard"), the default "Office",
+    /// and "test", the Connector test room.</summary>
+    public static string[] MapNames = { "Warehouse", "Sandstorm", "Factory", "ShipYard", "Farm", "Forest", "Office", "test" };
 
     /// <summary>Spawn points: one row along the forward (z) axis, so two players face each other after one turn
     /// at most.</summary>

@@ -256,6 +256,9 @@ public class MenuHandler : MonoBehaviour
 		}
 
 		string selectedMap = map.options [map.value].text;
+		// As in loadMap, the Shipyard display name is turned into its scene name.
+		if (selectedMap.Equals ("Shipyard"))
+			selectedMap = "ShipYard";
 		MenuHandler.map = selectedMap;
 
 		// The dropdown shows display names, so they are turned back into mode keys; text not

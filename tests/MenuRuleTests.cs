@@ -167,9 +167,9 @@ public class MenuRuleTests
         Menu.NewPlayer();
         Harness.Run("press BrowseBtn");
         Harness.Until(() => Menu.Shown("NewRoomBtn"), "room list");
-        Harness.Run("press NewRoomBtn", "type InputField hoedown", "press CreateBtn");
+        Harness.Run("press NewRoomBtn", "type InputField hoedown", "dropdown Maps 3", "press CreateBtn");
         Harness.Until(() => PhotonNetwork.room != null, "room created");
-        Assert.Equal("****down", PhotonNetwork.room.name);
+        Assert.Equal(("****down", "ShipYard"), (PhotonNetwork.room.name, PhotonNetwork.room.customProperties["map"]));
     }
 
     [Fact]
