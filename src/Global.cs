@@ -25,12 +25,13 @@ public class Global : MonoBehaviour {
 		}
 		//if we don't have the popup ad, reload it, otherwise show it, moving on
 		bannerView.Show();
-		// A loaded pop-up is shown and the next one is requested at once, so a later Start can
-		// find one ready.
+		// A loaded pop-up is shown and, since a shown pop-up cannot load again, a new one is made
+		// and requested at once, so a later Start can find one ready.
 		if (!popup.IsLoaded()) {
 			popup.LoadAd (request2);
 		}else{
 			popup.Show ();
+			popup = new InterstitialAd("YOUR_INTERSTITIAL_AD_UNIT_ID");
 			popup.LoadAd (request2);
 		}
 	}
