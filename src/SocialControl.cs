@@ -200,6 +200,7 @@ public class SocialControl : MonoBehaviour
 
         if (hs.error != null)
         {
+            btn.SetActive(true);
             Util.showMessage("An error occurred.");
             Debug.LogError("Error: " + hs.error);
         }
@@ -274,7 +275,12 @@ public class SocialControl : MonoBehaviour
             return;
         }
 
-        int us = Int32.Parse(GameObject.Find("FriendID").GetComponent<InputField>().text);
+        int us;
+        if (!Int32.TryParse(GameObject.Find("FriendID").GetComponent<InputField>().text, out us))
+        {
+            Util.showMessage(Localization.getPhrase("menu.usernotexist"));
+            return;
+        }
 
         if(us == Int32.Parse(userId))
         {
@@ -312,6 +318,7 @@ public class SocialControl : MonoBehaviour
 
         if (hs.error != null)
         {
+            btn.SetActive(true);
             Util.showMessage("An error occurred.");
             Debug.LogError("Error: " + hs.error);
         }
