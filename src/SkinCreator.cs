@@ -230,14 +230,11 @@ public class SkinCreator : MonoBehaviour
 
     /// <summary>
     /// Storage format is "name,base64png;" per skin. Base64 never contains "," or ";", but a skin
-    /// name containing either would split wrongly on load. An empty list writes nothing, so the
-    /// last stored skin stays in PlayerPrefs.
+    /// name containing either would split wrongly on load. An empty list writes an empty string.
     /// </summary>
     public void saveSkins()
     {
         string dataString = string.Empty;
-        if (customSkins.Count < 1)
-            return;
 
         foreach (CustomSkin cSkin in customSkins)
         {
@@ -525,6 +522,7 @@ public class SkinCreator : MonoBehaviour
                 break;
         }
         canvasTexture.Apply();
+        Destroy(this.canvas.GetComponent<Image>().sprite);
         this.canvas.GetComponent<Image>().sprite = Sprite.Create(this.currentPart.texture, new Rect(0f, 0f, (float)this.currentPart.width, (float)this.currentPart.height), Vector2.zero);
         this.lastPos = new Vector2(x, y);
         this.future.Clear();
