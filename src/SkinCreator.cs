@@ -230,14 +230,11 @@ public class SkinCreator : MonoBehaviour
 
     /// <summary>
     /// Storage format is "name,base64png;" per skin. Base64 never contains "," or ";", but a skin
-    /// name containing either would split wrongly on load. An empty list writes nothing, so the
-    /// last stored skin stays in PlayerPrefs.
+    /// name containing either would split wrongly on load. An empty list writes an empty string.
     /// </summary>
     public void saveSkins()
     {
         string dataString = string.Empty;
-        if (customSkins.Count < 1)
-            return;
 
         foreach (CustomSkin cSkin in customSkins)
         {
@@ -268,6 +265,9 @@ public class SkinCreator : MonoBehaviour
 
     void Update()
     {
+        // A stroke ends when the pointer is lifted, so the next one may paint the last pixel again.
+        if (!Input.GetMouseButton(0))
+            lastPos = new Vector2(-1, -1);
         // Exponential ease toward dest, stopping within 0.1 units so Update does not keep nudging
         // the camera forever.
         if (Vector3.Distance(camera.position, dest) > 0.1f)
@@ -522,6 +522,7 @@ public class SkinCreator : MonoBehaviour
                 break;
         }
         canvasTexture.Apply();
+        Destroy(this.canvas.GetComponent<Image>().sprite);
         this.canvas.GetComponent<Image>().sprite = Sprite.Create(this.currentPart.texture, new Rect(0f, 0f, (float)this.currentPart.width, (float)this.currentPart.height), Vector2.zero);
         this.lastPos = new Vector2(x, y);
         this.future.Clear();

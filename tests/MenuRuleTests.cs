@@ -85,6 +85,7 @@ public class MenuRuleTests
         Assert.Equal("4,25 Coins,25,", CaseItem.createCoins(25).serialize());
         string dir = Menu.NewPlayer();
         Assert.Equal("2,Camo,1,Pistol", CaseItem.fromStoreItem(StoreManager.getWeaponSkin("Pistol", "Camo")).serialize());
+        Assert.Contains(StoreManager.getWeaponSkin("Pistol", "Camo"), StoreManager.itemByName("Pistol").subItems);
         Assert.All(StoreManager.notOwnedUnder(149).Concat(Enumerable.Range(0, 20).Select(i => StoreManager.randomNotOwned("WeaponSkin"))), i => Assert.True(i.parent == null || i.parent.owned));
         string[] prizes = CaseManager.instance.potItems.Select(p => p.serialize()).ToArray();
         Menu.Launch(dir);
@@ -102,6 +103,7 @@ public class MenuRuleTests
         string dir = Menu.NewPlayer();
         Harness.Run("press CasesBtn", "press OpenCasesBtn", "press OpenBtn");
         CaseManager.instance.caseItems[1] = new CaseItem(type, name, 25, weapon);
+        typeof(CaseManager).GetField("landing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(CaseManager.instance, 97.1f);
         Menu.FramesUntil(() => Menu.Shown("WinText"));
         if (type == CaseItem.Type.Coins) Assert.Equal("2130706457", Menu.Saved(dir)["coins"]);
         Menu.Launch(dir);
@@ -165,9 +167,9 @@ public class MenuRuleTests
         Menu.NewPlayer();
         Harness.Run("press BrowseBtn");
         Harness.Until(() => Menu.Shown("NewRoomBtn"), "room list");
-        Harness.Run("press NewRoomBtn", "type InputField hoedown", "press CreateBtn");
+        Harness.Run("press NewRoomBtn", "type InputField hoedown", "dropdown Maps 3", "press CreateBtn");
         Harness.Until(() => PhotonNetwork.room != null, "room created");
-        Assert.Equal("****down", PhotonNetwork.room.name);
+        Assert.Equal(("****down", "ShipYard"), (PhotonNetwork.room.name, PhotonNetwork.room.customProperties["map"]));
     }
 
     [Fact]
