@@ -598,7 +598,7 @@ public class GameManager : MonoBehaviour {
             {
                 // A player with a team but no kills entry adds 0.
                 player.customProperties.TryGetValue("kills", out value);
-                points += (int)value;
+                points += (int)(value ?? 0);
             }
         }
         return points;

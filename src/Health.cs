@@ -265,7 +265,7 @@ public class Health : MonoBehaviour {
                 }
                 ExitGames.Client.Photon.Hashtable x = player.customProperties;
                 ExitGames.Client.Photon.Hashtable n = player.customProperties;
-                n["deaths"] = (int)x["deaths"] + 1;
+                n["deaths"] = (int)(x["deaths"] ?? 0) + 1;
                 player.SetCustomProperties(n);
             }
         }
@@ -289,7 +289,7 @@ public class Health : MonoBehaviour {
                 }
                 ExitGames.Client.Photon.Hashtable x = player.customProperties;
                 ExitGames.Client.Photon.Hashtable n = player.customProperties;
-                n["kills"] = (int)x["kills"] + 1;
+                n["kills"] = (int)(x["kills"] ?? 0) + 1;
                 player.SetCustomProperties(n);
                 //RPC called only on the shooting player
                 if (photonView == null)

@@ -131,14 +131,14 @@ public class Scoreboard : MonoBehaviour {
 				player.customProperties.TryGetValue("uid", out uidObj);
 
 				slot.transform.FindChild("PlayerName").GetComponent<Text>().text = player.name;
-				slot.transform.FindChild("Kills").GetComponent<Text>().text = "" + (int)kills;
-				slot.transform.FindChild("Deaths").GetComponent<Text>().text = "" + (int)deaths;
+				slot.transform.FindChild("Kills").GetComponent<Text>().text = "" + (int)(kills ?? 0);
+				slot.transform.FindChild("Deaths").GetComponent<Text>().text = "" + (int)(deaths ?? 0);
 
-				slot.transform.FindChild("RankImage").GetComponent<Image>().sprite = Ranking.getRankIcon((string)prestige, (string)level);
+				slot.transform.FindChild("RankImage").GetComponent<Image>().sprite = Ranking.getRankIcon((string)prestige ?? "0", (string)level ?? "1");
 				slot.transform.FindChild("RankImage").GetChild(0).GetComponent<Text>().text = "" + (string)level;
 
 
-				int uid = int.Parse((string)uidObj);
+				int uid = int.Parse((string)uidObj ?? "-1");
 				if (uid != -1 && !player.name.Equals(PhotonNetwork.player.name) && !SocialControl.instance.hasFriend(uid)) {
 					slot.transform.GetChild(5).gameObject.SetActive(true);
 					slot.transform.GetChild(5).GetComponent<Button>().onClick.AddListener(
@@ -217,13 +217,13 @@ public class Scoreboard : MonoBehaviour {
 				player.customProperties.TryGetValue("uid", out uidObj);
 				
 				slot.transform.FindChild("PlayerName").GetComponent<Text>().text = player.name;
-				slot.transform.FindChild("Kills").GetComponent<Text>().text = "" + (int)kills;
-				slot.transform.FindChild("Deaths").GetComponent<Text>().text = "" + (int)deaths;
+				slot.transform.FindChild("Kills").GetComponent<Text>().text = "" + (int)(kills ?? 0);
+				slot.transform.FindChild("Deaths").GetComponent<Text>().text = "" + (int)(deaths ?? 0);
 
-				slot.transform.FindChild("RankImage").GetComponent<Image>().sprite = Ranking.getRankIcon((string)prestige, (string)level);
+				slot.transform.FindChild("RankImage").GetComponent<Image>().sprite = Ranking.getRankIcon((string)prestige ?? "0", (string)level ?? "1");
 				slot.transform.FindChild("RankImage").GetChild(0).GetComponent<Text>().text = "" + (string)level;
 
-				int uid = int.Parse((string)uidObj);
+				int uid = int.Parse((string)uidObj ?? "-1");
 				if (uid != -1 && !player.name.Equals(PhotonNetwork.player.name) && !SocialControl.instance.hasFriend(uid)) {
 					slot.transform.GetChild(5).gameObject.SetActive(true);
 					slot.transform.GetChild(5).GetComponent<Button>().onClick.AddListener(

@@ -207,6 +207,20 @@ public class MatchJobTests
         finally { GameManager.survivalMode = false; }
     }
 
+    [Theory]
+    [InlineData(1)]
+    [InlineData(2)]
+    public void G13_ScoreboardAndTeamPointsOfAPlayerWithOnlyATeam(int team)
+    {
+        Play.NewPlayer();
+        Play.Join("teamdeathmatch");
+        GameManager.gameShell.setTeam(team);
+        PhotonNetwork.player.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "kills", null }, { "deaths", null }, { "level", null }, { "prestige", null }, { "uid", null } });
+        Harness.Run("press ScoreBtn");
+        Assert.Contains("TeamName: Team " + team + " \nTeamCount: (1)\nPlayerName: Alice\nKills: 0\nDeaths: 0\n", Harness.Screen());
+        Assert.Equal("0", Harness.Run("call GameManager(Clone) GameManager.getTeamPoints " + team));
+    }
+
     [Fact]
     public void G15_RankUpDuringMatch()
     {
