@@ -386,9 +386,9 @@ public abstract partial class GameShell : MonoBehaviour
 
     public void joinGame()
     {
-        // Rejoining loads the game only while newGameTimer is below 1, and reopens the room to
-        // matchmaking.
-        if (newGameTimer < 1)
+        // Rejoining loads the game only while the next round is less than a second away (or none is
+        // pending), and reopens the room to matchmaking.
+        if (newGameTimer - (float)PhotonNetwork.time < 1)
         {
             inProgress = true;
             GameManager.instance.loadGame();

@@ -175,7 +175,7 @@ public class Health : MonoBehaviour {
         if (killer.ToLower().Equals(PhotonNetwork.playerName.ToLower()) && !GameManager.survivalMode && !photonView.owner.name.Equals(PhotonNetwork.playerName))
         {
 
-            int xp = (GameManager.gameMode.Equals("infected")) ? 50 : 100;
+            int xp = (GameManager.gameMode.ToLowerInvariant().Equals("infected")) ? 50 : 100;
 
 
             string xpDis = "+" + xp + "xp";
@@ -183,23 +183,25 @@ public class Health : MonoBehaviour {
             {
                 GameManager.gameShell.headshotPopup.GetComponent<Animator>().SetTrigger("play");
                 GameManager.gameShell.lastHeadshot = false;
-                xp = (GameManager.gameMode.Equals("infected")) ? 75 : 150;
+                xp = (GameManager.gameMode.ToLowerInvariant().Equals("infected")) ? 75 : 150;
                 xpDis = "+" + xp + "xp";
             }
             GameManager.gameShell.scorePopup.GetComponent<Text>().text = xpDis;
             GameManager.gameShell.scorePopup.GetComponent<Animator>().SetTrigger("play");
 
             GameManager.gameShell.addXp(xp);
-            if (GameManager.gameMode.Equals("infected") && ((Infected)GameManager.gameShell).infected && !GetComponent<WeaponControl>().currentWeaponName.Equals("Axe"))
+            // The killer's loadout: this runs on the victim's object, so the killer is the local player.
+            Transform me = GameManager.gameShell.localPlayer;
+            if (GameManager.gameMode.ToLowerInvariant().Equals("infected") && ((Infected)GameManager.gameShell).infected && me != null && !me.GetComponent<WeaponControl>().currentWeaponName.Equals("Axe"))
             {
                 string[] w = { "Axe", "Axe", "Axe", "Axe" };
                 string[] w2 = { "Axe", "Axe", "Axe", "Axe" };
                 string[] s = { "Stock", "Stock", "Stock" };
-                GetComponent<WeaponControl>().weapons = w;
-                GetComponent<WeaponControl>().weapons2 = w2;
-                GetComponent<WeaponControl>().skins = s;
-                GetComponent<WeaponControl>().setWeapons(w2, s, 0);
-                GetComponent<PhotonView>().RPC("switchWeapon", PhotonTargets.All, 1);
+                me.GetComponent<WeaponControl>().weapons = w;
+                me.GetComponent<WeaponControl>().weapons2 = w2;
+                me.GetComponent<WeaponControl>().skins = s;
+                me.GetComponent<WeaponControl>().setWeapons(w2, s, 0);
+                me.GetComponent<PhotonView>().RPC("switchWeapon", PhotonTargets.All, 1);
             }
         }
 

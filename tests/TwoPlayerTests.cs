@@ -271,6 +271,7 @@ public class TwoPlayerTests
         Play.NewPlayer("Alice");
         Play.Join("infected", "Farm");
         ((Infected)GameManager.gameShell).infectDelay = 4;
+        GameManager.gameShell.newGameWait = 3;
         using (Peer bob = new Peer("Bob", "infected", "Farm"))
         {
             Harness.UntilShown("GameMessage: Infection in 3");
@@ -281,8 +282,15 @@ public class TwoPlayerTests
             if (zombie == "Alice") Kill("Bob");
             else KilledBy(bob, "Bob");
             string survivor = zombie == "Alice" ? "Bob" : "Alice";
+            // The first infected's pistol gives way to the axe after a kill.
+            Harness.Until(() => (zombie == "Alice" ? Play.Me : Other("Bob")).GetComponent<WeaponControl>().currentWeaponName == "Axe", "the killer's axe");
             Harness.UntilShown("Winner: Infected wins!");
             Assert.Contains(survivor + " has been infected!", Play.Text("ChatText"));
+            // A rejoin in the last second before the next round loads the game anew.
+            Harness.Until(() => GameManager.gameShell.newGameTimer - (float)PhotonNetwork.time < 1, "the last second");
+            Transform me = Play.Me;
+            GameManager.gameShell.joinGame();
+            Assert.NotSame(me, Play.Me);
         }
     }
 }
