@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Security.Cryptography;
 using ExitGames.Client.Photon;
 using UnityEngine;
@@ -27,7 +28,7 @@ public class Util : MonoBehaviour {
 	public static Vector3 deserializeVector3(string data)
 	{
 		string[] parts = data.Split(",".ToCharArray());
-		Vector3 deserialized = new Vector3(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]));
+		Vector3 deserialized = new Vector3(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
 		return deserialized;
 	}
 
@@ -37,13 +38,13 @@ public class Util : MonoBehaviour {
 	/// </summary>
 	public static string serializeVector3(Vector3 pos)
 	{
-        return  pos.x.ToString("F2") + "," + pos.y.ToString("F2") + "," + pos.z.ToString("F2");
+        return  pos.x.ToString("F2", CultureInfo.InvariantCulture) + "," + pos.y.ToString("F2", CultureInfo.InvariantCulture) + "," + pos.z.ToString("F2", CultureInfo.InvariantCulture);
 	}
 
 	public static Quaternion deserializeQuaternion(string data)
 	{
 		string[] parts = data.Split(",".ToCharArray());
-		Quaternion deserialized = new Quaternion(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]), float.Parse(parts[3]));
+		Quaternion deserialized = new Quaternion(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture), float.Parse(parts[3], CultureInfo.InvariantCulture));
 		return deserialized;
 	}
 
@@ -53,7 +54,7 @@ public class Util : MonoBehaviour {
 	/// </summary>
 	public static string serializeQuaternion(Quaternion pos)
 	{
-		return pos.x.ToString("F2") + "," + pos.y.ToString("F2") + "," + pos.z.ToString("F2") + "," + pos.w.ToString("F2");
+		return pos.x.ToString("F2", CultureInfo.InvariantCulture) + "," + pos.y.ToString("F2", CultureInfo.InvariantCulture) + "," + pos.z.ToString("F2", CultureInfo.InvariantCulture) + "," + pos.w.ToString("F2", CultureInfo.InvariantCulture);
 	}
 
     public static int getPlayerTeam(PhotonPlayer player)

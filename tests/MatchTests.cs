@@ -189,6 +189,19 @@ public class MatchTests
     }
 
     [Fact]
+    public void Util_PositionsRoundTripWhereTheDecimalSeparatorIsAComma()
+    {
+        System.Globalization.CultureInfo c = System.Globalization.CultureInfo.CurrentCulture;
+        try
+        {
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            Assert.Equal(new Vector3(1.25f, 0, -5), Util.deserializeVector3(Util.serializeVector3(new Vector3(1.25f, 0, -5))));
+            Assert.Equal(new Quaternion(0.5f, -0.5f, 0, 0.75f), Util.deserializeQuaternion(Util.serializeQuaternion(new Quaternion(0.5f, -0.5f, 0, 0.75f))));
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = c; }
+    }
+
+    [Fact]
     public void Others_DeletePrefsAndGunControl()
     {
         Play.NewPlayer();
