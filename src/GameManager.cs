@@ -411,7 +411,7 @@ public class GameManager : MonoBehaviour {
         int coins = 0;
         // Infected pays half rate. E.g. 5 kills earns ceil(2.75) = 3 coins there and ceil(5.5) = 6
         // elsewhere, plus 1 for a team win.
-        if (gameMode.Equals("infected"))
+        if (gameMode.ToLowerInvariant().Equals("infected"))
         {
             coins = Mathf.CeilToInt(Scoreboard.getLocalKills() * 0.55f);
         }

@@ -159,7 +159,7 @@ public abstract partial class GameShell : MonoBehaviour
 
         //specific input
         scopeBtn = GameObject.Find("ScopeBtn");
-        scopeBtn.GetComponent<Button>().onClick.AddListener(() => { localPlayer.GetComponent<WeaponControl>().scope(); });
+        scopeBtn.GetComponent<Button>().onClick.AddListener(() => { if (localPlayer != null) localPlayer.GetComponent<WeaponControl>().scope(); });
 
         //popup texts
         scorePopup = GameObject.Find("ScoreText");

@@ -122,7 +122,7 @@ public class NetworkPlayer : Photon.MonoBehaviour {
 	[PunRPC]
 	public void sendMessage(string message) {
 		for (int i = 0; i < censoredWords.Length; i++) {
-			message = message.Replace(censoredWords[i], "****");
+			message = message.Replace(censoredWords[i], "****", System.StringComparison.OrdinalIgnoreCase);
 		}
 		ChatManager.addMessage(message);
 	}
@@ -214,6 +214,8 @@ public class NetworkPlayer : Photon.MonoBehaviour {
 
 	[PunRPC]
 	public void setCustomSkin(string data) {
+		// The same skin is sent again on each join; the texture made for it is kept.
+		if (data.Equals(skinData)) return;
 
 		byte[] bytes = System.Convert.FromBase64String(data);
 		

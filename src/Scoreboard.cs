@@ -174,7 +174,7 @@ public class Scoreboard : MonoBehaviour {
 			
 			
 			if (amountA > 0)
-				teamPanelB.GetComponent<RectTransform>().anchoredPosition = new Vector2(0,  -content.transform.GetChild(3).GetComponent<RectTransform>().sizeDelta.y-20);
+				teamPanelB.GetComponent<RectTransform>().anchoredPosition = new Vector2(0,  -content.transform.GetChild(content.transform.childCount - 2).GetComponent<RectTransform>().sizeDelta.y-20);
 			else 
 				teamPanelB.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
 			

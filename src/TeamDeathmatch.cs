@@ -129,9 +129,9 @@ public class TeamDeathmatch : GameShell {
 
                     if (this.respawnTimer > 0) {
                         System.TimeSpan time = System.TimeSpan.FromSeconds(this.respawnTimer);
-                        // Shows whole seconds plus the first digit of the millisecond part, e.g.
-                        // 2.37s left gives Seconds 2 and Milliseconds 370, shown as "2.3s".
-                        this.respawnTime.text = Localization.getPhrase("game.respawn") + " (" + time.Seconds + "." + Mathf.FloorToInt(time.Milliseconds).ToString().Substring(0, 1) + "s)";
+                        // Shows whole seconds plus tenths, e.g. 2.37s left gives Seconds 2 and
+                        // Milliseconds 370, shown as "2.3s" (and 2.05s as "2.0s").
+                        this.respawnTime.text = Localization.getPhrase("game.respawn") + " (" + time.Seconds + "." + Mathf.FloorToInt(time.Milliseconds / 100f).ToString() + "s)";
                     }
                     else {
                         this.respawnTime.text = Localization.getPhrase("game.respawn");
