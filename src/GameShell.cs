@@ -159,7 +159,7 @@ public abstract partial class GameShell : MonoBehaviour
 
         //specific input
         scopeBtn = GameObject.Find("ScopeBtn");
-        scopeBtn.GetComponent<Button>().onClick.AddListener(() => { localPlayer.GetComponent<WeaponControl>().scope(); });
+        scopeBtn.GetComponent<Button>().onClick.AddListener(() => { if (localPlayer != null) localPlayer.GetComponent<WeaponControl>().scope(); });
 
         //popup texts
         scorePopup = GameObject.Find("ScoreText");
@@ -386,9 +386,9 @@ public abstract partial class GameShell : MonoBehaviour
 
     public void joinGame()
     {
-        // Rejoining loads the game only while newGameTimer is below 1, and reopens the room to
-        // matchmaking.
-        if (newGameTimer < 1)
+        // Rejoining loads the game only while the next round is less than a second away (or none is
+        // pending), and reopens the room to matchmaking.
+        if (newGameTimer - (float)PhotonNetwork.time < 1)
         {
             inProgress = true;
             GameManager.instance.loadGame();

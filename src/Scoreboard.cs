@@ -131,14 +131,14 @@ public class Scoreboard : MonoBehaviour {
 				player.customProperties.TryGetValue("uid", out uidObj);
 
 				slot.transform.FindChild("PlayerName").GetComponent<Text>().text = player.name;
-				slot.transform.FindChild("Kills").GetComponent<Text>().text = "" + (int)kills;
-				slot.transform.FindChild("Deaths").GetComponent<Text>().text = "" + (int)deaths;
+				slot.transform.FindChild("Kills").GetComponent<Text>().text = "" + (int)(kills ?? 0);
+				slot.transform.FindChild("Deaths").GetComponent<Text>().text = "" + (int)(deaths ?? 0);
 
-				slot.transform.FindChild("RankImage").GetComponent<Image>().sprite = Ranking.getRankIcon((string)prestige, (string)level);
+				slot.transform.FindChild("RankImage").GetComponent<Image>().sprite = Ranking.getRankIcon((string)prestige ?? "0", (string)level ?? "1");
 				slot.transform.FindChild("RankImage").GetChild(0).GetComponent<Text>().text = "" + (string)level;
 
 
-				int uid = int.Parse((string)uidObj);
+				int uid = int.Parse((string)uidObj ?? "-1");
 				if (uid != -1 && !player.name.Equals(PhotonNetwork.player.name) && !SocialControl.instance.hasFriend(uid)) {
 					slot.transform.GetChild(5).gameObject.SetActive(true);
 					slot.transform.GetChild(5).GetComponent<Button>().onClick.AddListener(
@@ -174,7 +174,7 @@ public class Scoreboard : MonoBehaviour {
 			
 			
 			if (amountA > 0)
-				teamPanelB.GetComponent<RectTransform>().anchoredPosition = new Vector2(0,  -content.transform.GetChild(3).GetComponent<RectTransform>().sizeDelta.y-20);
+				teamPanelB.GetComponent<RectTransform>().anchoredPosition = new Vector2(0,  -content.transform.GetChild(content.transform.childCount - 2).GetComponent<RectTransform>().sizeDelta.y-20);
 			else 
 				teamPanelB.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
 			
@@ -217,13 +217,13 @@ public class Scoreboard : MonoBehaviour {
 				player.customProperties.TryGetValue("uid", out uidObj);
 				
 				slot.transform.FindChild("PlayerName").GetComponent<Text>().text = player.name;
-				slot.transform.FindChild("Kills").GetComponent<Text>().text = "" + (int)kills;
-				slot.transform.FindChild("Deaths").GetComponent<Text>().text = "" + (int)deaths;
+				slot.transform.FindChild("Kills").GetComponent<Text>().text = "" + (int)(kills ?? 0);
+				slot.transform.FindChild("Deaths").GetComponent<Text>().text = "" + (int)(deaths ?? 0);
 
-				slot.transform.FindChild("RankImage").GetComponent<Image>().sprite = Ranking.getRankIcon((string)prestige, (string)level);
+				slot.transform.FindChild("RankImage").GetComponent<Image>().sprite = Ranking.getRankIcon((string)prestige ?? "0", (string)level ?? "1");
 				slot.transform.FindChild("RankImage").GetChild(0).GetComponent<Text>().text = "" + (string)level;
 
-				int uid = int.Parse((string)uidObj);
+				int uid = int.Parse((string)uidObj ?? "-1");
 				if (uid != -1 && !player.name.Equals(PhotonNetwork.player.name) && !SocialControl.instance.hasFriend(uid)) {
 					slot.transform.GetChild(5).gameObject.SetActive(true);
 					slot.transform.GetChild(5).GetComponent<Button>().onClick.AddListener(
