@@ -462,10 +462,12 @@ public class GameManager : MonoBehaviour {
         }
         else
         {
-            // The master client never sees the ad, so its match loop isn't held up.
+            // The master client never sees the ad, so its match loop isn't held up. A shown pop-up
+            // cannot load again, so a new one is requested for the next match.
             if (!PhotonNetwork.isMasterClient)
             {
                 instance.popup.Show();
+                instance.popup = new InterstitialAd("ca-app-pub-0000000000000000/0000000000");
                 instance.popup.LoadAd(instance.request2);
             }
         }
