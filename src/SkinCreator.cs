@@ -235,6 +235,11 @@ public class SkinCreator : MonoBehaviour
     public void saveSkins()
     {
         string dataString = string.Empty;
+        if (customSkins.Count < 1)
+        {
+            PlayerPrefs.SetString("customSkins", dataString);
+            return;
+        }
 
         foreach (CustomSkin cSkin in customSkins)
         {
