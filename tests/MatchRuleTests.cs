@@ -72,6 +72,8 @@ public class MatchRuleTests
     [InlineData("Special Forces Rifle", "Slot1", "none", 1f, 18)]
     [InlineData("Special Forces Rifle", "Slot1", "Hollow Points", 1f, 19.8f)]
     [InlineData("Sniper Rifle", "ScopeBtn", "none", 1f, 120)]
+    [InlineData("Pump Shotgun", "Slot1", "none", 1f, 90)]   // five pellets, each with the head bonus
+    [InlineData("Auto Shotgun", "Slot1", "none", 1f, 60)]
     public void HeadshotAndHollowPointsMultiplyDamage(string primary, string button, string perk, float height, float damage)
     {
         Play.NewPlayer("Alice", "call Scripts Saving.setValue perk \"" + perk + "\"", "call Scripts Saving.setValue primary \"" + primary + "\"");
@@ -83,6 +85,7 @@ public class MatchRuleTests
             Harness.Frames(2);
             other.health = 1000;
             Harness.Run("press " + button);
+            if (primary.EndsWith("Shotgun")) { Play.Weapons.currentWeapon.recoil = 0; GameManager.crosshair.factor = 0; }   // no spread
             Play.Shoot();
             Harness.Until(() => other.health < 1000, "a hit");
             Harness.Frames(30);
