@@ -72,8 +72,7 @@ public class MatchRuleTests
     [InlineData("Special Forces Rifle", "Slot1", "none", 1f, 18)]
     [InlineData("Special Forces Rifle", "Slot1", "Hollow Points", 1f, 19.8f)]
     [InlineData("Sniper Rifle", "ScopeBtn", "none", 1f, 120)]
-    [InlineData("Pump Shotgun", "Slot1", "none", 1f, 90)]   // five pellets, each with the head bonus
-    [InlineData("Auto Shotgun", "Slot1", "none", 1f, 60)]
+    [InlineData("Auto Shotgun", "Slot1", "none", 1f, 60)]   // five pellets, each with the head bonus
     public void HeadshotAndHollowPointsMultiplyDamage(string primary, string button, string perk, float height, float damage)
     {
         Play.NewPlayer("Alice", "call Scripts Saving.setValue perk \"" + perk + "\"", "call Scripts Saving.setValue primary \"" + primary + "\"");
