@@ -42,7 +42,7 @@ public class AutomaticWeapon : Weapon
         Ray ray = new Ray(GameManager.gameShell.localCamera.transform.position, direction);
         Transform target;
         Vector3 point;
-        RaycastHit hit = FindClosestHitObject2(ray, out point);
+        RaycastHit hit = FindClosestHit(ray, out point);
         target = hit.transform;
         // A ray that hits nothing, or only the shooter's own body, draws a full-range tracer and stops
         // processing.
@@ -97,9 +97,9 @@ public class AutomaticWeapon : Weapon
                     }
                     // Damage here is only added to damageOutput along with lastShot, the target's
                     // view. For example, 10 damage × 1.5 on a headshot adds 15.
-                    WeaponControl slotManager = GameManager.gameShell.localPlayer.GetComponent<WeaponControl>();
-                    slotManager.lastShot = target.root.GetComponent<PhotonView>();
-                    slotManager.damageOutput += damage * factor * (GameManager.hollow ? 1.1f : 1f) * headMultiplication;
+                    WeaponControl weaponControl = GameManager.gameShell.localPlayer.GetComponent<WeaponControl>();
+                    weaponControl.lastShot = target.root.GetComponent<PhotonView>();
+                    weaponControl.damageOutput += damage * factor * (GameManager.hollow ? 1.1f : 1f) * headMultiplication;
                     target.root.GetComponent<Health>().redTimer = 0f;
                     if (GameManager.survivalMode)
                     {

@@ -28,7 +28,7 @@ public class BurstFireWeapon : Weapon
         Ray ray = new Ray(GameManager.gameShell.localCamera.transform.position, direction);
         Transform target;
         Vector3 point;
-        RaycastHit hit = FindClosestHitObject2(ray, out point);
+        RaycastHit hit = FindClosestHit(ray, out point);
         target = hit.transform;
         // A ray that hits nothing, or only the shooter's own body, draws a full-range tracer and stops
         // processing.
@@ -78,9 +78,9 @@ public class BurstFireWeapon : Weapon
                     target.root.GetComponent<Health>().redTimer = 0f;
                     // Damage is accumulated in WeaponControl.damageOutput, not sent as an RPC
                     // here.
-                    WeaponControl slotManager = GameManager.gameShell.localPlayer.GetComponent<WeaponControl>();
-                    slotManager.lastShot = target.root.GetComponent<PhotonView>();
-                    slotManager.damageOutput += damage * factor * (GameManager.hollow ? 1.1f : 1f) * headMultiplication;
+                    WeaponControl weaponControl = GameManager.gameShell.localPlayer.GetComponent<WeaponControl>();
+                    weaponControl.lastShot = target.root.GetComponent<PhotonView>();
+                    weaponControl.damageOutput += damage * factor * (GameManager.hollow ? 1.1f : 1f) * headMultiplication;
                     if (GameManager.survivalMode)
                     {
                         ((WaveSurvival)GameManager.gameShell).shotsHit += 1;

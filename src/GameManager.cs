@@ -46,7 +46,7 @@ public class GameManager : MonoBehaviour {
 
 
     public InterstitialAd popup;
-    public AdRequest request2;
+    public AdRequest popupRequest;
 
     public Transform gameMessage;
     private float x;
@@ -139,12 +139,12 @@ public class GameManager : MonoBehaviour {
         }
         setGameMessage("Connecting...");
         popup = new InterstitialAd("ca-app-pub-0000000000000000/0000000000");
-        request2 = new AdRequest.Builder()
+        popupRequest = new AdRequest.Builder()
             .SetGender(Gender.Male)
 			.AddKeyword("Minecraft")
 			.AddKeyword("Game")
 			.Build();
-        popup.LoadAd(request2);
+        popup.LoadAd(popupRequest);
         perk = Saving.getValue("perk");
         if (perk.Equals("Hollow Points"))
         {
@@ -367,12 +367,12 @@ public class GameManager : MonoBehaviour {
                     {
                         if (cont.transform.GetChild(i).name.Equals("Cases"))
                         {
-                            Transform serveList = cont.transform.GetChild(i).GetChild(0);
-                            for (int f = 0; f < serveList.childCount; f++)
+                            Transform caseList = cont.transform.GetChild(i).GetChild(0);
+                            for (int f = 0; f < caseList.childCount; f++)
                             {
                                 // Destroy takes effect at frame end, so childCount stays the same
                                 // and every index is still valid in this loop.
-                                Destroy(serveList.GetChild(f).gameObject);
+                                Destroy(caseList.GetChild(f).gameObject);
                             }
                         }
                         continue;
@@ -458,7 +458,7 @@ public class GameManager : MonoBehaviour {
         Saving.saveGame(false);
         if (!instance.popup.IsLoaded())
         {
-            instance.popup.LoadAd(instance.request2);
+            instance.popup.LoadAd(instance.popupRequest);
         }
         else
         {
@@ -468,7 +468,7 @@ public class GameManager : MonoBehaviour {
             {
                 instance.popup.Show();
                 instance.popup = new InterstitialAd("ca-app-pub-0000000000000000/0000000000");
-                instance.popup.LoadAd(instance.request2);
+                instance.popup.LoadAd(instance.popupRequest);
             }
         }
         // Applied locally only, not broadcast, so other clients keep their own state.

@@ -57,7 +57,7 @@ public abstract partial class GameShell : MonoBehaviour
     public Text respawnTime, xpPopUp, pickupText, xpText;
     public Image rankIcon, rankBar;
     public Text testText, alertText;
-    public GameObject scorePopup, headshotPopup, gameOver2;
+    public GameObject scorePopup, headshotPopup, gameOverSurvival;
     GameObject redTeamScore, blueTeamScore;
     public Transform localPlayer, localCamera, idleCamera;
     
@@ -100,8 +100,8 @@ public abstract partial class GameShell : MonoBehaviour
         nextRoundLabel = GameObject.Find("NextRound").GetComponent<Text>();
         gameOverUI = GameObject.Find("GameOver");
         gameOverUI.SetActive(false);
-        gameOver2 = GameObject.Find("GameOverSurvival");
-        gameOver2.SetActive(false);
+        gameOverSurvival = GameObject.Find("GameOverSurvival");
+        gameOverSurvival.SetActive(false);
         scoreboard = GameObject.Find("Scoreboard2");
         scoreboard.SetActive(false);
         GameObject.Find("RespawnBtn2").GetComponent<Button>().onClick.AddListener(() => handleRespawn());        

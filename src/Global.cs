@@ -6,8 +6,8 @@ public class Global : MonoBehaviour {
 	public static BannerView bannerView = null; //the banner
 	private static InterstitialAd popup; //the pop ups in between games
 
-	public static AdRequest request; //request a banner
-	private static AdRequest request2; //request a pop up
+	public static AdRequest bannerRequest; //request a banner
+	private static AdRequest popupRequest; //request a pop up
 
 	public static bool started = false; //if the ads started already
 
@@ -15,11 +15,11 @@ public class Global : MonoBehaviour {
 		//if the ads weren't started, then start them and load them in
 		if (!started) {
 			bannerView = new BannerView("YOUR_BANNER_AD_UNIT_ID", AdSize.Banner, AdPosition.Bottom);
-			request = new AdRequest.Builder().SetGender(Gender.Male).AddKeyword("Minecraft").AddKeyword("Game").Build();
-			bannerView.LoadAd(request);
+			bannerRequest = new AdRequest.Builder().SetGender(Gender.Male).AddKeyword("Minecraft").AddKeyword("Game").Build();
+			bannerView.LoadAd(bannerRequest);
 			popup = new InterstitialAd("YOUR_INTERSTITIAL_AD_UNIT_ID");
-			request2 = new AdRequest.Builder().SetGender(Gender.Male).AddKeyword("Minecraft").AddKeyword("Game").Build();
-			popup.LoadAd(request2);
+			popupRequest = new AdRequest.Builder().SetGender(Gender.Male).AddKeyword("Minecraft").AddKeyword("Game").Build();
+			popup.LoadAd(popupRequest);
 			//we've instantiated them!
 			started = true;
 		}
@@ -28,11 +28,11 @@ public class Global : MonoBehaviour {
 		// A loaded pop-up is shown and, since a shown pop-up cannot load again, a new one is made
 		// and requested at once, so a later Start can find one ready.
 		if (!popup.IsLoaded()) {
-			popup.LoadAd (request2);
+			popup.LoadAd (popupRequest);
 		}else{
 			popup.Show ();
 			popup = new InterstitialAd("YOUR_INTERSTITIAL_AD_UNIT_ID");
-			popup.LoadAd (request2);
+			popup.LoadAd (popupRequest);
 		}
 	}
 

@@ -198,7 +198,7 @@ public class Health : MonoBehaviour {
                 string[] w2 = { "Axe", "Axe", "Axe", "Axe" };
                 string[] s = { "Stock", "Stock", "Stock" };
                 me.GetComponent<WeaponControl>().weapons = w;
-                me.GetComponent<WeaponControl>().weapons2 = w2;
+                me.GetComponent<WeaponControl>().displayNames = w2;
                 me.GetComponent<WeaponControl>().skins = s;
                 me.GetComponent<WeaponControl>().setWeapons(w2, s, 0);
                 me.GetComponent<PhotonView>().RPC("switchWeapon", PhotonTargets.All, 1);

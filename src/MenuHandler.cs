@@ -626,15 +626,15 @@ public class MenuHandler : MonoBehaviour
 		loadMap (go.name);
 	}
 
-	public void loadMap (string map2)
+	public void loadMap (string mapName)
 	{
 		PhotonNetwork.offlineMode = false;
 		// The map's display name differs from the scene name used by LoadLevel, so it is mapped
 		// here.
-		if (map2.Equals ("Shipyard")) {
+		if (mapName.Equals ("Shipyard")) {
 			map = "ShipYard";
 		} else {
-			map = map2;
+			map = mapName;
 		}
 		openMenu ("FindGame");
 	}

@@ -32,7 +32,7 @@ public class SaveValue {
 /// </summary>
 public class Saving : MonoBehaviour {
 	public static string savePath;
-    public static string savePath2;
+    public static string checksumPath;
     public string key;
     public static bool newPlayer = false;
 
@@ -41,7 +41,7 @@ public class Saving : MonoBehaviour {
     public static string playerName = string.Empty;
 	public static bool hacked = false;
 
-    public static string key2 = string.Empty;
+    public static string checksumKey = string.Empty;
 
 	void Awake()
 	{
@@ -49,14 +49,14 @@ public class Saving : MonoBehaviour {
         values.Clear();
 
         savePath = Application.persistentDataPath + "/data.bin";
-        savePath2 = Application.persistentDataPath + "/load.bin";
+        checksumPath = Application.persistentDataPath + "/load.bin";
 
         // generateChecksum reads the static copy, so this must run before any save.
-        key2 = key;
+        checksumKey = key;
 
 		// If either file is missing, data.bin is recreated empty and the player is treated as new.
 		// load.bin is left as it is.
-		if (!File.Exists(savePath) || !File.Exists(savePath2) )
+		if (!File.Exists(savePath) || !File.Exists(checksumPath) )
 		{
 			File.Create(savePath).Close();
             print("Save created");
@@ -151,7 +151,7 @@ public class Saving : MonoBehaviour {
         // The newer format is "Name:Skin;Skin;," per weapon. For example, "Pistol:Stock;," gives
         // the weapon Pistol and the skins "Stock" and "".
         string[] weaponSet = data.Split(",".ToCharArray());
-        bool dp = false;
+        bool oldFormat = false;
         // Any colon anywhere in the string selects the newer format.
         if (data.Contains(":"))
         {
@@ -185,7 +185,7 @@ public class Saving : MonoBehaviour {
         {
 			//old system
             print("not updated");
-			dp = true;
+			oldFormat = true;
 			for (int i = 0; i < weaponSet.Length; i++)
 			{
 				if (weaponSet[i].Equals(string.Empty))
@@ -263,7 +263,7 @@ public class Saving : MonoBehaviour {
             setValue("useCustomSkin", "false");
         // Only the old-format path saves straight away, which rewrites the file in the newer
         // format.
-        if (dp)
+        if (oldFormat)
             saveGame(true);
     }
 
@@ -365,8 +365,8 @@ public class Saving : MonoBehaviour {
             checkSumString += val.key + "=" + val.value + ",";
 
         // The hash depends on list order. For example, entries a=1 then b=2 hash "a=1,b=2,"
-        // followed by key2.
-        return GenerateMD5(checkSumString+key2);
+        // followed by checksumKey.
+        return GenerateMD5(checkSumString+checksumKey);
     }
 
 	public static void saveGame(bool saveSkins)
@@ -419,7 +419,7 @@ public class Saving : MonoBehaviour {
 
         stream.Close();
 
-        stream = new StreamWriter(savePath2);
+        stream = new StreamWriter(checksumPath);
         stream.Write(generateChecksum());
         stream.Close();
     }

@@ -37,7 +37,7 @@ public class SemiAutomaticShotgun : Weapon
             Ray ray = new Ray(GameManager.gameShell.localCamera.transform.position, direction);
             Transform target;
             Vector3 point;
-            RaycastHit hit = FindClosestHitObject2(ray, out point);
+            RaycastHit hit = FindClosestHit(ray, out point);
             target = hit.transform;
             // A pellet that hits nothing, or only the shooter, draws a full-range tracer and the
             // pull goes on with the next pellet.

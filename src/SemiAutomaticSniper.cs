@@ -32,7 +32,7 @@ public class SemiAutomaticSniper : Weapon
         Ray ray = new Ray(GameManager.gameShell.localCamera.transform.position, direction);
         Transform target;
         Vector3 point;
-        RaycastHit hit = FindClosestHitObject2(ray, out point);
+        RaycastHit hit = FindClosestHit(ray, out point);
         target = hit.transform;
         // A shot that hits nothing or only the shooter draws a full-range tracer. The round was already
         // used.

@@ -50,7 +50,7 @@ public class SemiAutomaticWeapon : Weapon
         Ray ray = new Ray(GameManager.gameShell.localCamera.transform.position, direction);
         Transform target;
         Vector3 point;
-        RaycastHit hit = FindClosestHitObject2(ray, out point);
+        RaycastHit hit = FindClosestHit(ray, out point);
         target = hit.transform;
         // Melee draws no tracer and skips the self-hit check. A shot that hits nothing, or only the
         // shooter, draws a full-range tracer.

@@ -275,26 +275,26 @@ public class SocialControl : MonoBehaviour
             return;
         }
 
-        int us;
-        if (!Int32.TryParse(GameObject.Find("FriendID").GetComponent<InputField>().text, out us))
+        int otherId;
+        if (!Int32.TryParse(GameObject.Find("FriendID").GetComponent<InputField>().text, out otherId))
         {
             Util.showMessage(Localization.getPhrase("menu.usernotexist"));
             return;
         }
 
-        if(us == Int32.Parse(userId))
+        if(otherId == Int32.Parse(userId))
         {
             Util.showMessage(Localization.getPhrase("menu.addyourself"));
             return;
         }
 
-        if (hasFriend(us))
+        if (hasFriend(otherId))
         {
             Util.showMessage(Localization.getPhrase("menu.alreadyadded"));
             return;
         }
 
-        StartCoroutine(doAddFriend(us));
+        StartCoroutine(doAddFriend(otherId));
     }
 
     public void removeFriend()

@@ -107,7 +107,7 @@ public class WaveSurvival : GameShell
 	public override void newGame()
 	{
 		init ();
-		gameOver2.SetActive(false);
+		gameOverSurvival.SetActive(false);
 	}
 
 	//generic game-over function
@@ -241,7 +241,7 @@ public class WaveSurvival : GameShell
 	public override void handleDeath(Transform player, string killer, bool explosive){
 		dead = true;
 		GameManager.instance.updateGameState ((int)GameState.PostGame);
-		gameOver2.SetActive (true);
+		gameOverSurvival.SetActive (true);
 		Util.getText ("Wave").text = Localization.getPhrase ("game.wave") + ": " + wave;
 		Util.getText ("KillCount").text = Localization.getPhrase ("game.kills") + ": " + kills;
 		// The ratio is rounded to a whole percent. No shots fired gives 0 instead of a division by

@@ -87,7 +87,7 @@ public abstract class Weapon : MonoBehaviour{
 
         return closestHit;
     }
-    public RaycastHit FindClosestHitObject2(Ray ray, out Vector3 hitPoint)
+    public RaycastHit FindClosestHit(Ray ray, out Vector3 hitPoint)
     {
         RaycastHit[] hits = Physics.RaycastAll(ray);
 

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 public class WeaponControl : MonoBehaviour
 {
     public string[] weapons = new string[2];
-    public string[] weapons2 = new string[2];
+    public string[] displayNames = new string[2];
     public string[] skins = new string[2];
     public string currentWeaponName;
     public Weapon currentWeapon;
@@ -52,19 +52,19 @@ public class WeaponControl : MonoBehaviour
 		        if(GameManager.gameMode.Equals("infected") && ((Infected)GameManager.gameShell).infected) {
 		            if((((Infected)GameManager.gameShell).firstKill)) {
 		                weapons = new string[] { "Axe", "Axe", "Axe", "Axe" };
-		                weapons2 = new string[] { "Axe", "Axe", "Axe", "Axe" };
+		                displayNames = new string[] { "Axe", "Axe", "Axe", "Axe" };
 		                skins = new string[] { "Stock", "Stock", "Stock" };
 		            }
 		            else {
 		                weapons = new string[] { "Pistol", "Axe", "Axe", "Axe" };
-		                weapons2 = new string[] { "Pistol", "Axe", "Axe", "Axe" };
+		                displayNames = new string[] { "Pistol", "Axe", "Axe", "Axe" };
 		                skins = new string[] { "Stock", "Stock", "Stock" };
 		            }
 		        }
 		        // Normal instance
 		        else {
 					weapons = new string[] { Saving.getValue("primary").Replace(" ", string.Empty), Saving.getValue("secondary").Replace(" ", string.Empty), Saving.getValue("melee").Replace(" ", string.Empty), Saving.getValue("equipment").Replace(" ", string.Empty) };
-					weapons2 = new string[] { Saving.getValue("primary"), Saving.getValue("secondary"), Saving.getValue("melee"), Saving.getValue("equipment") };
+					displayNames = new string[] { Saving.getValue("primary"), Saving.getValue("secondary"), Saving.getValue("melee"), Saving.getValue("equipment") };
 					skins = new string[] { Saving.getValue("primarySkin"), Saving.getValue("secondarySkin"), Saving.getValue("meleeSkin") };
 		        }
 				
@@ -229,10 +229,10 @@ public class WeaponControl : MonoBehaviour
     public void handleFlashbang() {
 		flashbangHandler.GetComponent<Animator>().SetTrigger("play");
 		flashbangHandler.GetComponent<AudioSource>().Play();
-		StartCoroutine(slowSensitivy());
+		StartCoroutine(slowSensitivity());
     }
     
-    private IEnumerator slowSensitivy() {
+    private IEnumerator slowSensitivity() {
         transform.GetComponent<TouchControl>().sensitivity = transform.GetComponent<TouchControl>().sensitivity / 1.5f;
         yield return new WaitForSeconds(6);
         transform.GetComponent<TouchControl>().sensitivity = transform.GetComponent<TouchControl>().sensitivity * 1.5f;
@@ -263,12 +263,12 @@ public class WeaponControl : MonoBehaviour
 	}
 	
 	[PunRPC]
-	public void setWeapons(String[] weapons2, String[] skins2, int index) {
-		if(weapons2 == null || skins2 == null || index < 0 || index >= weapons2.Length) {
+	public void setWeapons(String[] newWeapons, String[] newSkins, int index) {
+		if(newWeapons == null || newSkins == null || index < 0 || index >= newWeapons.Length) {
 			return;
 		}
-		weapons = weapons2;
-		skins = skins2;
+		weapons = newWeapons;
+		skins = newSkins;
 		
 		Transform weaponRoot = transform.FindChild("Body").GetChild(0).GetChild(0).GetChild(0).GetChild(0).FindChild("r_arm").GetChild(0).GetChild(0);
 		for(int i = 0; i < weaponRoot.childCount; i++) {
@@ -476,7 +476,7 @@ public class WeaponControl : MonoBehaviour
 		}
 	}
 
-    private IEnumerator burst2() {
+    private IEnumerator remoteBurst() {
 		for(int i = 0; i < 3; i++) {
 			if(!currentWeapon.melee && !(currentWeapon is Grenade)) {
 				GetComponent<Animator>().SetTrigger("shoot");
@@ -560,7 +560,7 @@ public class WeaponControl : MonoBehaviour
                 }
                 else {
                     if(currentWeapon is BurstFireWeapon) {
-                        StartCoroutine(burst2());
+                        StartCoroutine(remoteBurst());
                         timer = currentWeapon.cooldown + 0.5f;
                         isFiring = true;
                         return;
@@ -614,16 +614,16 @@ public class WeaponControl : MonoBehaviour
 
 	private IEnumerator reloadSounds() {
 		float timeSoFar = 0;
-		AudioSource sound3 = null;
+		AudioSource channel = null;
 		
 		// Stop previous sound, and alternate sound channels
 		if(sIndex == 0) {
 			sound.Stop();
-			sound3 = sound;
+			channel = sound;
 		}
 		else {
 			sound2.Stop();
-			sound3 = sound2;
+			channel = sound2;
 		}
 		
 		sIndex++;
@@ -633,20 +633,20 @@ public class WeaponControl : MonoBehaviour
 		
 		if(currentWeapon.clipOutTime > -1) {
 			yield return new WaitForSeconds(currentWeapon.clipOutTime);
-			sound3.Stop();
-			sound3.PlayOneShot(currentWeapon.clipOut);
+			channel.Stop();
+			channel.PlayOneShot(currentWeapon.clipOut);
 			timeSoFar += currentWeapon.clipOutTime;
 		}
 		if(currentWeapon.clipInTime > -1) {
 			yield return new WaitForSeconds(currentWeapon.clipInTime - timeSoFar);
-			sound3.Stop();
-			sound3.PlayOneShot(currentWeapon.clipIn);
+			channel.Stop();
+			channel.PlayOneShot(currentWeapon.clipIn);
 			timeSoFar = currentWeapon.clipInTime;
 		}
 		if(currentWeapon.chamberTime > -1) {
 			yield return new WaitForSeconds(currentWeapon.chamberTime - timeSoFar);
-			sound3.Stop();
-			sound3.PlayOneShot(currentWeapon.chamber);
+			channel.Stop();
+			channel.PlayOneShot(currentWeapon.chamber);
 		}
 	}
 
@@ -685,7 +685,7 @@ public class WeaponControl : MonoBehaviour
 		}
 		object1.transform.GetChild(0).GetComponent<Text>().text = (!w1.melee ? (w1.clipAmmo + "/" + w1.ammo) : "-");
 		object1.transform.GetChild(2).GetComponent<Image>().sprite = Resources.Load<Sprite>(w1.name.Replace(" ", string.Empty));
-		object1.transform.GetChild(1).GetComponent<Text>().text = weapons2[0];
+		object1.transform.GetChild(1).GetComponent<Text>().text = displayNames[0];
 
 		GameObject object2 = GameManager.gameShell.slots[1];
         Weapon w2 = getWeapon(weapons[1].TrimEnd());
@@ -695,18 +695,18 @@ public class WeaponControl : MonoBehaviour
 		}
 		object2.transform.GetChild(0).GetComponent<Text>().text = (!w2.melee ? (w2.clipAmmo + "/" + w2.ammo) : "-");
 		object2.transform.GetChild(2).GetComponent<Image>().sprite = Resources.Load<Sprite>(w2.name.Replace(" ", string.Empty));
-		object2.transform.GetChild(1).GetComponent<Text>().text = weapons2[1];
+		object2.transform.GetChild(1).GetComponent<Text>().text = displayNames[1];
 
 		GameObject object3 = GameManager.gameShell.slots[2];
         Weapon w3 = getWeapon(weapons[2].TrimEnd());
 		object3.transform.GetChild(1).GetComponent<Image>().sprite = Resources.Load<Sprite>(w3.name.Replace(" ", string.Empty));
-		object3.transform.GetChild(0).GetComponent<Text>().text = weapons2[2];
+		object3.transform.GetChild(0).GetComponent<Text>().text = displayNames[2];
 
 		GameObject object4 = GameManager.gameShell.slots[3];
 		Weapon w4 = getWeapon(weapons[3].TrimEnd());
 		object4.transform.GetChild(0).GetComponent<Text>().text = ("" + equipmentAmmo);
 		object4.transform.GetChild(2).GetComponent<Image>().sprite = Resources.Load<Sprite>(w4.name.Replace(" ", string.Empty));
-		object4.transform.GetChild(1).GetComponent<Text>().text = weapons2[3];
+		object4.transform.GetChild(1).GetComponent<Text>().text = displayNames[3];
 	}
 
 	//Makes gun flash when fired
