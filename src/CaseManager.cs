@@ -62,7 +62,7 @@ public class CaseManager : MonoBehaviour
 	{
 		// The buy-area children 5 and 6 show ad available and ad unavailable, and exactly one of
 		// them is active at a time.
-		if(zoneId.Equals("ADCOLONY_ZONE_ID_1") || zoneId.Equals("ADCOLONY_ZONE_ID_2"))
+		if(zoneId.Equals(MyV4VC.zoneId) || zoneId.Equals(MyV4VC.caseZone))
 		{
 			if(avail)
 			{
@@ -148,7 +148,7 @@ public class CaseManager : MonoBehaviour
 			CaseItem item = wonItem;
 			if (item.type == CaseItem.Type.Weapon || item.type == CaseItem.Type.Skin)
 			{
-				Sprite tSprite = (Sprite)Resources.Load<Sprite>(item.name.Replace(" ", string.Empty));
+				Sprite tSprite = Resources.Load<Sprite>(item.name.Replace(" ", string.Empty));
 				if (tSprite)
 				{
 					panel.GetChild(0).GetComponent<Image>().sprite = tSprite;
@@ -157,7 +157,7 @@ public class CaseManager : MonoBehaviour
 			}
 			if (item.type == CaseItem.Type.WeaponSkin)
 			{
-				Sprite tSprite = (Sprite)Resources.Load<Sprite>(item.weapon.Replace(" ", string.Empty) + "_" + item.name.Replace(" ", string.Empty));
+				Sprite tSprite = Resources.Load<Sprite>(item.weapon.Replace(" ", string.Empty) + "_" + item.name.Replace(" ", string.Empty));
 				if (tSprite)
 				{
 					panel.GetChild(0).GetComponent<Image>().sprite = tSprite;
@@ -166,7 +166,7 @@ public class CaseManager : MonoBehaviour
 			}
 			if (item.type == CaseItem.Type.Coins)
 			{
-				Sprite tSprite = (Sprite)Resources.Load<Sprite>("Coins");
+				Sprite tSprite = Resources.Load<Sprite>("Coins");
 				if (tSprite)
 				{
 					panel.GetChild(0).GetComponent<Image>().sprite = tSprite;
@@ -360,7 +360,7 @@ public class CaseManager : MonoBehaviour
 			CaseItem item = caseItems[i];
 			if (item.type == CaseItem.Type.Weapon || item.type == CaseItem.Type.Skin)
 			{
-				Sprite tSprite = (Sprite)Resources.Load<Sprite>(item.name.Replace(" ", string.Empty));
+				Sprite tSprite = Resources.Load<Sprite>(item.name.Replace(" ", string.Empty));
 				if (tSprite)
 				{
 					trans.GetChild(0).GetComponent<Image>().sprite = tSprite;
@@ -369,7 +369,7 @@ public class CaseManager : MonoBehaviour
 			}
 			if (item.type == CaseItem.Type.WeaponSkin)
 			{
-				Sprite tSprite = (Sprite)Resources.Load<Sprite>(item.weapon.Replace(" ", string.Empty) + "_" + item.name.Replace(" ", string.Empty));
+				Sprite tSprite = Resources.Load<Sprite>(item.weapon.Replace(" ", string.Empty) + "_" + item.name.Replace(" ", string.Empty));
 				if (tSprite)
 				{
 					trans.GetChild(0).GetComponent<Image>().sprite = tSprite;
@@ -378,7 +378,7 @@ public class CaseManager : MonoBehaviour
 			}
 			if (item.type == CaseItem.Type.Coins)
 			{
-				Sprite tSprite = (Sprite)Resources.Load<Sprite>("Coins");
+				Sprite tSprite = Resources.Load<Sprite>("Coins");
 				if (tSprite)
 				{
 					trans.GetChild(0).GetComponent<Image>().sprite = tSprite;
@@ -469,7 +469,7 @@ public class CaseManager : MonoBehaviour
 
 			if (item.type == CaseItem.Type.Weapon || item.type == CaseItem.Type.Skin)
 			{
-				Sprite tSprite = (Sprite)Resources.Load<Sprite>(item.name.Replace(" ", string.Empty));
+				Sprite tSprite = Resources.Load<Sprite>(item.name.Replace(" ", string.Empty));
 				if (tSprite)
 				{
 					obj.GetChild(0).GetComponent<Image>().sprite = tSprite;
@@ -478,7 +478,7 @@ public class CaseManager : MonoBehaviour
 			}
 			if (item.type == CaseItem.Type.WeaponSkin)
 			{
-				Sprite tSprite = (Sprite)Resources.Load<Sprite>(item.weapon.Replace(" ", string.Empty) + "_" + item.name.Replace(" ", string.Empty));
+				Sprite tSprite = Resources.Load<Sprite>(item.weapon.Replace(" ", string.Empty) + "_" + item.name.Replace(" ", string.Empty));
 				if (tSprite)
 				{
 					obj.GetChild(0).GetComponent<Image>().sprite = tSprite;
@@ -487,7 +487,7 @@ public class CaseManager : MonoBehaviour
 			}
 			if (item.type == CaseItem.Type.Coins)
 			{
-				Sprite tSprite = (Sprite)Resources.Load<Sprite>("Coins");
+				Sprite tSprite = Resources.Load<Sprite>("Coins");
 				if (tSprite)
 				{
 					obj.GetChild(0).GetComponent<Image>().sprite = tSprite;

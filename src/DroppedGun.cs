@@ -71,8 +71,7 @@ public class DroppedGun : MonoBehaviour
                 // children and must not outnumber them.
                 for (int i = 0; i < skin.textures.Length; i++)
                 {
-                    Texture2D texture = (Texture2D)skin.textures[i];
-                    transform.GetChild(i).GetComponent<MeshRenderer>().material.mainTexture = texture;
+                    transform.GetChild(i).GetComponent<MeshRenderer>().material.mainTexture = skin.textures[i];
                     transform.GetChild(i).GetComponent<MeshRenderer>().material.color = Color.white;
                 }
             }

@@ -153,7 +153,7 @@ public class FreeForAll : GameShell
 
                 // newGameTimer is a network timestamp, so this is the seconds left before the next
                 // round.
-                float nextRoundTimer = (float)this.newGameTimer - (float)PhotonNetwork.time;
+                float nextRoundTimer = this.newGameTimer - (float)PhotonNetwork.time;
 
                 if (nextRoundTimer > 0.0f)
                 {
@@ -247,11 +247,11 @@ public class FreeForAll : GameShell
 
         if (GameManager.useCustomSkin)
         {
-            this.localPlayer.GetComponent<PhotonView>().RPC("setCustomSkin", PhotonTargets.All, new object[1] { GameManager.customSkin.data });
+            this.localPlayer.GetComponent<PhotonView>().RPC("setCustomSkin", PhotonTargets.All, GameManager.customSkin.data);
         }
         else
         {
-            this.localPlayer.GetComponent<PhotonView>().RPC("setSkin", PhotonTargets.All, new object[1] { Saving.getValue("character") });
+            this.localPlayer.GetComponent<PhotonView>().RPC("setSkin", PhotonTargets.All, Saving.getValue("character"));
         }
     }
 
@@ -263,7 +263,7 @@ public class FreeForAll : GameShell
         // Uses the local player's position. It must run before the view is destroyed below.
         if(GameManager.perk.Equals("Martyrdom"))
         {
-            this.localPlayer.GetComponent<PhotonView>().RPC("dropGrenade", PhotonTargets.All, new object[] { PhotonNetwork.playerName, "FragGrenade", this.localPlayer.position, -this.localPlayer.up });
+            this.localPlayer.GetComponent<PhotonView>().RPC("dropGrenade", PhotonTargets.All, PhotonNetwork.playerName, "FragGrenade", this.localPlayer.position, -this.localPlayer.up);
         }
 
         wc.unscope(); // clear scope image
@@ -272,12 +272,12 @@ public class FreeForAll : GameShell
         // and away from wc.equipment, or up plus the killer's facing when there is none.
         if (!explosive)
         {
-            view.RPC("spawnRagdoll", PhotonTargets.All, new object[] { GameManager.getPlayerTransformByName(killer).forward, Saving.getValue("character"), killer, explosive, GameManager.useCustomSkin });
+            view.RPC("spawnRagdoll", PhotonTargets.All, GameManager.getPlayerTransformByName(killer).forward, Saving.getValue("character"), killer, explosive, GameManager.useCustomSkin);
         }
         else
         {
-            view.RPC("spawnRagdoll", PhotonTargets.All, new object[] { wc.equipment == null ? Vector3.up + GameManager.getPlayerTransformByName(killer).forward : Vector3.up + -((wc.equipment.position - this.localPlayer.position).normalized),
-                                                                      Saving.getValue("character"), killer, explosive, GameManager.useCustomSkin });
+            view.RPC("spawnRagdoll", PhotonTargets.All, wc.equipment == null ? Vector3.up + GameManager.getPlayerTransformByName(killer).forward : Vector3.up + -((wc.equipment.position - this.localPlayer.position).normalized),
+                                                                      Saving.getValue("character"), killer, explosive, GameManager.useCustomSkin);
         }
 
         // Destroy the player

@@ -66,7 +66,7 @@ public class GameManager : MonoBehaviour {
         {
             return;
         }
-        useCustomSkin = (Saving.getValue("useCustomSkin").Equals("true") ? true : false);
+        useCustomSkin = Saving.getValue("useCustomSkin").Equals("true");
         if (useCustomSkin)
         {
             customSkin = SkinCreator.getCustomSkin(Saving.getValue("character"));

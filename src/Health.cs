@@ -265,10 +265,9 @@ public class Health : MonoBehaviour {
                 {
                     return;
                 }
-                ExitGames.Client.Photon.Hashtable x = player.customProperties;
-                ExitGames.Client.Photon.Hashtable n = player.customProperties;
-                n["deaths"] = (int)(x["deaths"] ?? 0) + 1;
-                player.SetCustomProperties(n);
+                ExitGames.Client.Photon.Hashtable properties = player.customProperties;
+                properties["deaths"] = (int)(properties["deaths"] ?? 0) + 1;
+                player.SetCustomProperties(properties);
             }
         }
         return;
@@ -289,10 +288,9 @@ public class Health : MonoBehaviour {
                 {
                     return;
                 }
-                ExitGames.Client.Photon.Hashtable x = player.customProperties;
-                ExitGames.Client.Photon.Hashtable n = player.customProperties;
-                n["kills"] = (int)(x["kills"] ?? 0) + 1;
-                player.SetCustomProperties(n);
+                ExitGames.Client.Photon.Hashtable properties = player.customProperties;
+                properties["kills"] = (int)(properties["kills"] ?? 0) + 1;
+                player.SetCustomProperties(properties);
                 //RPC called only on the shooting player
                 if (photonView == null)
                 {

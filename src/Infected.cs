@@ -207,7 +207,7 @@ public class Infected : GameShell
 					System.TimeSpan timeSpan = System.TimeSpan.FromSeconds(respawnTimer);
 					// Shows whole seconds plus tenths. For example, 2.345 s appears as "2.3s" and
 					// 2.05 s as "2.0s".
-					respawnTime.text = Localization.getPhrase("game.respawn") + " (" + timeSpan.Seconds + "." + Mathf.FloorToInt(((float)timeSpan.Milliseconds) / 100f).ToString() + "s)";
+					respawnTime.text = Localization.getPhrase("game.respawn") + " (" + timeSpan.Seconds + "." + Mathf.FloorToInt(timeSpan.Milliseconds / 100f).ToString() + "s)";
 				}else{ //show respawn button
 					respawnTime.text = Localization.getPhrase("game.respawn");
 					deathScreen.transform.GetChild(0).GetComponent<UnityEngine.UI.Image>().color = new Color(0.137f,0.486f,0.058f);

@@ -510,7 +510,6 @@ public class MenuHandler : MonoBehaviour
 		string[] roomProperties = { "map", "gm" };
 		RoomOptions roomOptions = new RoomOptions () { customRoomProperties = customProperties, isVisible = true, maxPlayers = 8, isOpen = true, customRoomPropertiesForLobby = roomProperties };
 		roomOptions.isVisible = true;
-		Hashtable cP = new Hashtable { { "map", map }, { "gm", GameManager.gameMode } };
 		// A null name lets Photon generate a unique room name, so this fallback cannot clash with
 		// an existing room.
 		PhotonNetwork.CreateRoom (null, roomOptions, TypedLobby.Default);
@@ -580,7 +579,7 @@ public class MenuHandler : MonoBehaviour
 		int lv = int.Parse (Saving.getValue ("level"));
 		// Prestige needs level 40 or higher, all XP for the current level earned, and fewer than
 		// 10 prior prestiges.
-		if (lv < 40) {
+		if (lv < Ranking.maxLevel) {
 			Util.showMessage (Localization.getPhrase ("menu.belvl40"));
 			return;
 		}
@@ -588,7 +587,7 @@ public class MenuHandler : MonoBehaviour
 			Util.showMessage (Localization.getPhrase ("menu.finishlvl40"));
 			return;
 		}
-		if (int.Parse (Saving.getValue ("prestige")) >= 10) {
+		if (int.Parse (Saving.getValue ("prestige")) >= Ranking.maxPrestige) {
 			Util.showMessage (Localization.getPhrase ("menu.maxprestige"));
 			return;
 		}	

@@ -81,14 +81,14 @@ public class Scoreboard : MonoBehaviour {
 
 		clearScoreboard();
 
-		GameObject content = GameObject.Find("ScoreboardContent").gameObject;
+		GameObject content = GameObject.Find("ScoreboardContent");
 
 
 
 
 
 		if (amountA > 0) {
-			GameObject teamPanelA = GameObject.Instantiate(Resources.Load<GameObject>("ScoreboardTeam")) as GameObject;
+			GameObject teamPanelA = GameObject.Instantiate(Resources.Load<GameObject>("ScoreboardTeam"));
 			teamPanelA.transform.SetParent(content.transform);
 			teamPanelA.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
 			teamPanelA.GetComponent<RectTransform>().localScale = new Vector3(1,1,1);
@@ -100,7 +100,7 @@ public class Scoreboard : MonoBehaviour {
 			for (int i = 0;  i < playersA.Length;  i++) {
 				if (playersA[i] == null) {continue;}
 
-				GameObject slot = GameObject.Instantiate(Resources.Load<GameObject>("ScoreboardSlot")) as GameObject;
+				GameObject slot = GameObject.Instantiate(Resources.Load<GameObject>("ScoreboardSlot"));
 				
 				slot.transform.SetParent(teamPanelA.transform);
 				
@@ -169,7 +169,7 @@ public class Scoreboard : MonoBehaviour {
 
 
 		if (amountB > 0) {
-			GameObject teamPanelB = GameObject.Instantiate(Resources.Load<GameObject>("ScoreboardTeam")) as GameObject;
+			GameObject teamPanelB = GameObject.Instantiate(Resources.Load<GameObject>("ScoreboardTeam"));
 			teamPanelB.transform.SetParent(content.transform);
 			
 			
@@ -187,7 +187,7 @@ public class Scoreboard : MonoBehaviour {
 				if (playersB[i] == null) {continue;}
 
 				
-				GameObject slot = GameObject.Instantiate(Resources.Load<GameObject>("ScoreboardSlot")) as GameObject;
+				GameObject slot = GameObject.Instantiate(Resources.Load<GameObject>("ScoreboardSlot"));
 				
 				slot.transform.SetParent(teamPanelB.transform);
 				
@@ -431,7 +431,7 @@ public class Scoreboard : MonoBehaviour {
 
 
 	public static void clearScoreboard() {
-		GameObject content = GameObject.Find("ScoreboardContent").gameObject;
+		GameObject content = GameObject.Find("ScoreboardContent");
 		for (int i = 0; i < content.transform.childCount; i++) {
 			if (content.transform.GetChild(i) != null && !content.transform.GetChild(i).tag.Equals("DoNotDelete"))
 				Destroy(content.transform.GetChild(i).gameObject);

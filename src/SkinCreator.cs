@@ -338,7 +338,6 @@ public class SkinCreator : MonoBehaviour
         {
             foreach (SkinPart part in section.parts)
             {
-                SkinPart head = section.parts[0];
                 int x = part.offSetX;
                 int y = part.getY();
 
@@ -528,7 +527,7 @@ public class SkinCreator : MonoBehaviour
         }
         canvasTexture.Apply();
         Destroy(this.canvas.GetComponent<Image>().sprite);
-        this.canvas.GetComponent<Image>().sprite = Sprite.Create(this.currentPart.texture, new Rect(0f, 0f, (float)this.currentPart.width, (float)this.currentPart.height), Vector2.zero);
+        this.canvas.GetComponent<Image>().sprite = Sprite.Create(this.currentPart.texture, new Rect(0f, 0f, this.currentPart.width, this.currentPart.height), Vector2.zero);
         this.lastPos = new Vector2(x, y);
         this.future.Clear();
         this.redoBtn.sprite = this.redoDisabled;
@@ -628,7 +627,7 @@ public class SkinCreator : MonoBehaviour
         this.canvas.GetComponent<RectTransform>().sizeDelta = new Vector2(this.currentPart.width*35, Mathf.Clamp(this.currentPart.height * 35, 0, 280));
         this.canvas.GetComponent<RectTransform>().anchoredPosition = new Vector2(91.19994f + (280 - this.currentPart.width*35)/2, (float)(-290 + Mathf.Clamp((280 - this.currentPart.height*35)/2, 0, 280)));
         this.canvasTexture = this.currentPart.texture;
-        this.canvas.GetComponent<Image>().sprite = Sprite.Create(this.currentPart.texture, new Rect(0f, 0f, (float)this.currentPart.width, (float)this.currentPart.height), Vector2.zero);
+        this.canvas.GetComponent<Image>().sprite = Sprite.Create(this.currentPart.texture, new Rect(0f, 0f, this.currentPart.width, this.currentPart.height), Vector2.zero);
         setColorPreviews();
         setBrush((int)brush);
     }

@@ -521,7 +521,7 @@ public class SocialControl : MonoBehaviour
             if (friends[i].status == Friend.Status.REQUEST)
                 continue;
 
-            Transform friendSlot = ((GameObject)Instantiate(Resources.Load<GameObject>("FriendSlot"), new Vector3(0, pos * -117.6f, 0), Quaternion.identity)).transform;
+            Transform friendSlot = Instantiate(Resources.Load<GameObject>("FriendSlot"), new Vector3(0, pos * -117.6f, 0), Quaternion.identity).transform;
             friendSlot.SetParent(friendList);
             friendSlot.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, pos * -117.6f, 0);
             friendSlot.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
@@ -604,7 +604,7 @@ public class SocialControl : MonoBehaviour
             if (friends[i].status != Friend.Status.REQUEST)
                 continue;
 
-            Transform friendSlot = ((GameObject)Instantiate(Resources.Load<GameObject>("FriendSlot"), new Vector3(0, pos * -117.6f, 0), Quaternion.identity)).transform;
+            Transform friendSlot = Instantiate(Resources.Load<GameObject>("FriendSlot"), new Vector3(0, pos * -117.6f, 0), Quaternion.identity).transform;
             friendSlot.SetParent(friendList);
             friendSlot.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, pos * -117.6f, 0);
             friendSlot.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);

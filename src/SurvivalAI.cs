@@ -116,7 +116,7 @@ public class SurvivalAI : MonoBehaviour {
 		Vector3 dir = transform.forward;
 		Ray enemyRay = new Ray(transform.position, dir);
 		Vector3 point;
-		Transform t = Util.FindClosestHitObjectAI(enemyRay, out point, 50); ;
+		Transform t = Util.FindClosestHitObjectAI(enemyRay, out point, 50);
 		if(t!=null){
 			// Sight holds only when the hit belongs to the local player's hierarchy. No hit means
 			// out of sight.

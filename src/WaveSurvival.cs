@@ -246,12 +246,12 @@ public class WaveSurvival : GameShell
 		Util.getText ("KillCount").text = Localization.getPhrase ("game.kills") + ": " + kills;
 		// The ratio is rounded to a whole percent. No shots fired gives 0 instead of a division by
 		// zero. For example, 7 hits from 9 shots gives 78%.
-		float accuracy = shotsFired > 0 ? Mathf.Round (((float)shotsHit)/((float)shotsFired) * 100.0f) : 0f;
+		float accuracy = shotsFired > 0 ? Mathf.Round ((float)shotsHit / shotsFired * 100.0f) : 0f;
 		Util.getText ("Accuracy").text = Localization.getPhrase ("game.accuracy") + ": " + accuracy + "%";
 		int waveCoins = 0;
 		// One coin is paid for each completed wave, capped at 100. For example, dying in wave 1
 		// pays 0 and dying in wave 6 pays 5.
-		waveCoins = Mathf.Clamp (Mathf.FloorToInt(wave*1.0f)-1, 0, 100);
+		waveCoins = Mathf.Clamp (wave - 1, 0, 100);
 		Util.getText("RewardSurvival").text = Localization.getPhrase("game.reward") + ": " + waveCoins;
 		Saving.incrementValue ("coins", waveCoins);
 		Saving.saveGame (false);
