@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Single-player match jobs (PLAN §5 G7–G12, G15, G17, HUDFPS), from the menu start as a player plays them.</summary>
+/// <summary>Single-player match play (weapons, damage, grenades, pickups, moving, chat, scoreboard, rank up, test room, FPS), from the menu start as a player plays it.</summary>
 public class MatchJobTests
 {
     static Health MyHealth => Play.Me.GetComponent<Health>();
@@ -26,7 +26,7 @@ public class MatchJobTests
     }
 
     [Fact]
-    public void G7_ReloadSwitchSlotsScopeAndEquipmentCount()
+    public void ReloadSwitchSlotsScopeAndEquipmentCount()
     {
         try
         {
@@ -70,7 +70,7 @@ public class MatchJobTests
     }
 
     [Fact]
-    public void G8_DamageWithPerkHealthBarAndSurvivalDeath()
+    public void DamageWithPerkHealthBarAndSurvivalDeath()
     {
         try
         {
@@ -91,7 +91,7 @@ public class MatchJobTests
     }
 
     [Fact]
-    public void G8_EnemyKilledLeavesRagdollAndCountsDown()
+    public void EnemyKilledLeavesRagdollAndCountsDown()
     {
         try
         {
@@ -108,7 +108,7 @@ public class MatchJobTests
     }
 
     [Fact]
-    public void G9_FragGrenadeHurtsEnemyAndThrower()
+    public void FragGrenadeHurtsEnemyAndThrower()
     {
         try
         {
@@ -128,7 +128,7 @@ public class MatchJobTests
     }
 
     [Fact]
-    public void G9_FlashbangSlowsLookThenRecovers()
+    public void FlashbangSlowsLookThenRecovers()
     {
         try
         {
@@ -153,7 +153,7 @@ public class MatchJobTests
     }
 
     [Fact]
-    public void G10_AmmoAndHealthPickups()
+    public void AmmoAndHealthPickups()
     {
         try
         {
@@ -181,7 +181,7 @@ public class MatchJobTests
     }
 
     [Fact]
-    public void G11_MoveJumpLook()
+    public void MoveJumpLook()
     {
         try
         {
@@ -206,7 +206,7 @@ public class MatchJobTests
     }
 
     [Fact]
-    public void G12_ChatIsCensored()
+    public void ChatIsCensored()
     {
         try
         {
@@ -221,7 +221,7 @@ public class MatchJobTests
     [Theory]
     [InlineData(1)]
     [InlineData(2)]
-    public void G13_ScoreboardAndTeamPointsOfAPlayerWithOnlyATeam(int team)
+    public void ScoreboardAndTeamPointsOfAPlayerWithOnlyATeam(int team)
     {
         Play.NewPlayer();
         Play.Join("teamdeathmatch");
@@ -233,7 +233,7 @@ public class MatchJobTests
     }
 
     [Fact]
-    public void G15_RankUpDuringMatch()
+    public void RankUpDuringMatch()
     {
         try
         {
@@ -249,7 +249,7 @@ public class MatchJobTests
     }
 
     [Fact]
-    public void G17_TestRoomAndFps()
+    public void TestRoomAndFps()
     {
         Play.NewPlayer();
         Harness.Run("load test");

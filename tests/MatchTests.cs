@@ -104,7 +104,7 @@ static class Play
 public class MatchTests
 {
     [Fact]
-    public void G1_SetupPerModeWiresHud()
+    public void SetupPerModeWiresHud()
     {
         foreach (string mode in new[] { "freeforall", "teamdeathmatch", "infected" })
         {
@@ -120,7 +120,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void G5_SurvivalWavesKillsResultsAndExit()
+    public void SurvivalWavesKillsResultsAndExit()
     {
         string dir = Play.NewPlayer();
         try
@@ -163,7 +163,7 @@ public class MatchTests
     [InlineData("Sniper Rifle", "ScopeBtn", 10, 60)]
     [InlineData("Special Forces Rifle", "Slot2", 10, 15)]
     [InlineData("Special Forces Rifle", "Slot3", 2, 50)]
-    public void G6_ShootingPerWeaponClass(string primary, string button, float distance, float damage)
+    public void ShootingPerWeaponClass(string primary, string button, float distance, float damage)
     {
         Play.NewPlayer("Alice", "call Scripts Saving.setValue perk none", "call Scripts Saving.setValue primary \"" + primary + "\"");
         try
@@ -211,7 +211,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void Others_DeletePrefsAndGunControl()
+    public void DeletePrefsAndGunControl()
     {
         Play.NewPlayer();
         Assert.True(PlayerPrefs.HasKey("socialID"));

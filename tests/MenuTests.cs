@@ -136,7 +136,7 @@ sealed class OtherGame : IDisposable
 public class MenuTests
 {
     [Fact]
-    public void M1_NewPlayerGetsAccountSaveAndMainMenu()
+    public void NewPlayerGetsAccountSaveAndMainMenu()
     {
         string dir = Menu.Launch();
         Harness.Until(() => Menu.Shown("NameInput"), "new player screen");
@@ -155,7 +155,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void M2_ReturningPlayerLoadsSaveAndSignsIn()
+    public void ReturningPlayerLoadsSaveAndSignsIn()
     {
         string dir = Menu.NewPlayer();
         Menu.Launch(dir);
@@ -169,7 +169,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void M2_ReturningPlayerSignsInToTheStartsOwnSocialServer()
+    public void ReturningPlayerSignsInToTheStartsOwnSocialServer()
     {
         string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")), script = dir + ".txt";
         string[] ids = new string[2];
@@ -187,7 +187,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void M3_SettingsRenameRefusesCensoredWord()
+    public void SettingsRenameRefusesCensoredWord()
     {
         string dir = Menu.NewPlayer();
         Harness.Run("press SettingsBtn");
@@ -201,7 +201,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void M4_PrestigeNeedsFullLevel40()
+    public void PrestigeNeedsFullLevel40()
     {
         string dir = Menu.NewPlayer();
         Harness.Run("press PrestigeBtn", "press ConfirmBtn");
@@ -216,7 +216,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void M5_StoreBuysAndEquipsWeaponsAndSkins()
+    public void StoreBuysAndEquipsWeaponsAndSkins()
     {
         string dir = Menu.NewPlayer();
         Harness.Run("press StoreBtn", "press \"Pump Shotgun\"");
@@ -246,7 +246,7 @@ public class MenuTests
     static string Label(CaseItem c) { return c.type == CaseItem.Type.WeaponSkin ? c.weapon + " - " + c.name : c.name; }
 
     [Fact]
-    public void M6_CaseOpensSpinsAwardsAndRerolls()
+    public void CaseOpensSpinsAwardsAndRerolls()
     {
         string dir = Menu.NewPlayer();
         Harness.Run("press CasesBtn", "press OpenCasesBtn");
@@ -282,7 +282,7 @@ public class MenuTests
     static Color Head(int x, int y) { return SkinCreator.instance.temp.GetPixel(8 + x, 16 + y); }
 
     [Fact]
-    public void M7_SkinCreatorPaintsUndoesSavesAndUsesSkin()
+    public void SkinCreatorPaintsUndoesSavesAndUsesSkin()
     {
         Menu.NewPlayer();
         Harness.Run("press StoreBtn", "press Skins2Tab", "press Edit", "press HeadBtn", "press Front");
@@ -317,7 +317,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void M8_FriendsAddAcceptClaimRemove()
+    public void FriendsAddAcceptClaimRemove()
     {
         string a = Menu.NewPlayer("Alice");
         string idA = SocialControl.userId;
@@ -361,7 +361,7 @@ public class MenuTests
     static string Room(string key) { return (string)PhotonNetwork.room.customProperties[key]; }
 
     [Fact]
-    public void M9_QuickPlayJoinsOrCreatesMatchingRoom()
+    public void QuickPlayJoinsOrCreatesMatchingRoom()
     {
         Menu.NewPlayer();
         Harness.Run("press PlayBtn", "press teamdeathmatch");
@@ -374,7 +374,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void M10_RoomBrowserJoinsListedRoomAndCreatesNamedRoom()
+    public void RoomBrowserJoinsListedRoomAndCreatesNamedRoom()
     {
         string dir = Menu.NewPlayer();
         Harness.Run("press BrowseBtn");
@@ -403,7 +403,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void M11_JoinFriendsGameFromFriendsList()
+    public void JoinFriendsGameFromFriendsList()
     {
         Menu.NewPlayer("Bob");
         string hashB = PlayerPrefs.GetString("socialHash"), idB = SocialControl.userId;
@@ -425,7 +425,7 @@ public class MenuTests
         Assert.Equal((friend[4], 2), (PhotonNetwork.room.name, PhotonNetwork.playerList.Length));
     }
     [Fact]
-    public void M12_SurvivalStartsOfflineInForest()
+    public void SurvivalStartsOfflineInForest()
     {
         Menu.NewPlayer();
         try
@@ -442,7 +442,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void M13_AdsRequestedAndFreeCoinsOnlyWithVideo()
+    public void AdsRequestedAndFreeCoinsOnlyWithVideo()
     {
         Global.started = false;
         Menu.NewPlayer();
@@ -461,7 +461,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void M14_BackAndTwitterLink()
+    public void BackAndTwitterLink()
     {
         Menu.NewPlayer();
         Harness.Run("press SettingsBtn", "press BackBtn");

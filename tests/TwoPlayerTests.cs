@@ -161,9 +161,9 @@ public class TwoPlayerTests
         Harness.UntilShown("GameMessage: Waiting for players...");
         using (Peer bob = new Peer("Bob", "freeforall", "Factory"))
         {
-            // G1: the round starts once a second player is in.
+            // The round starts once a second player is in.
             Harness.Until(() => Regex.IsMatch(Harness.Screen(), "TimeLeft: 04:5\\d"), "round timer");
-            // G14: the other player's place, name tag, weapon, moves and firing.
+            // The other player's place, name tag, weapon, moves and firing.
             Transform b = Opposite("Bob");
             WeaponControl bw = b.GetComponent<WeaponControl>();
             Harness.UntilShown("Nametag: Bob");
@@ -172,14 +172,14 @@ public class TwoPlayerTests
             bob.Run("joy 0 1", "wait 0.3", "joy 0 0", "press Slot3", "fire down");
             Harness.Until(() => b.position.z > z + 0.5f && bw.currentWeaponName == "Axe" && bw.isFiring, "Bob walking and swinging the axe");
             bob.Run("fire up", "press Slot1");
-            // G2, G8, G12, G15: a headshot kill, its XP and rank up, the kill message, the victim's death screen.
+            // A headshot kill, its XP and rank up, the kill message, the victim's death screen.
             Kill("Bob");
             Harness.UntilShown("ScoreText: +150xp");
             Assert.Contains("RankPopupText: Rank 2", Harness.Screen());
             Assert.Equal(("2", "5"), (Saving.getValue("level"), Saving.getValue("xp")));
             string dead = bob.UntilShown("KilledBy: Killed by Alice");
             Assert.Matches("RespawnTimer: Respawn \\(\\d\\.\\ds\\)", dead);
-            // G13: the scoreboard's rows and adding the other player as a friend.
+            // The scoreboard's rows and adding the other player as a friend.
             Harness.Run("press ScoreBtn");
             Assert.Contains("TeamName: Team 1 \nTeamCount: (2)\nPlayerName: Alice\nKills: 1\nDeaths: 0\nRankLevel: 2\nPlayerName: Bob\nKills: 0\nDeaths: 1\nRankLevel: 1\nAddFriendBtn/Text: +", Harness.Screen());
             Harness.Run("press AddFriendBtn");
@@ -191,7 +191,7 @@ public class TwoPlayerTests
             bob.UntilShown("RespawnTimer: Respawn\n");
             bob.Run("press RespawnBtn2");
             Harness.Until(() => Other("Bob") != null, "Bob respawned");
-            // G2: the round ends on time: results, coins and XP saved, the countdown, then the next round.
+            // The round ends on time: results, coins and XP saved, the countdown, then the next round.
             Transform old = Other("Bob");
             EndRound();
             Harness.UntilShown("Winner: Alice wins!");
@@ -203,7 +203,7 @@ public class TwoPlayerTests
             Harness.Until(() => GameManager.getGameState() == GameState.InProgress && !Play.Shown("Scoreboard2"), "next round");
             Assert.Equal(0, Scoreboard.getLocalKills());
             Harness.Until(() => Other("Bob") != null && Other("Bob") != old, "Bob's new round");
-            // G16: leaving mid-round keeps the round's XP; the other player becomes master and ends rounds.
+            // Leaving mid-round keeps the round's XP; the other player becomes master and ends rounds.
             Kill("Bob");
             int xp = GameManager.gameShell.tempXP;
             Assert.True(xp >= 110);
@@ -223,12 +223,12 @@ public class TwoPlayerTests
         Harness.UntilShown("GameMessage: Waiting for players...");
         using (Peer bob = new Peer("Bob", "teamdeathmatch", "Sandstorm"))
         {
-            // G3: one player on each team (the first player's team is settled again when its first round waits).
+            // One player on each team (the first player's team is settled again when its first round waits).
             Harness.Until(() => GameManager.getGameState() == GameState.InProgress && GameManager.getPlayerTeam("Bob") > 0, "Bob's team");
             int mine = GameManager.gameShell.playerTeam, his = GameManager.getPlayerTeam("Bob");
             Assert.Equal(new[] { 1, 2 }, new[] { mine, his }.OrderBy(t => t));
             Transform b = Opposite("Bob");
-            // G14 teams: an enemy's name tag stays blank. G6 team rule: no damage to a teammate.
+            // Teams: an enemy's name tag stays blank, and a teammate takes no damage.
             Assert.DoesNotContain("Nametag: Bob", Harness.Screen());
             GameManager.gameShell.setTeam(his);
             Harness.Until(() => b.GetComponent<Health>().team == his && GameManager.getPlayerTeam("Alice") == his, "Alice on Bob's team");
@@ -236,14 +236,14 @@ public class TwoPlayerTests
             Harness.Frames(20);
             Assert.Null(Play.Weapons.lastShot);
             GameManager.gameShell.setTeam(mine);
-            // G3: the kill scores for the killer's team, which wins the round.
+            // The kill scores for the killer's team, which wins the round.
             Kill("Bob");
             Transform old = Other("Bob");
             EndRound();
             Harness.UntilShown("Winner: Team " + mine + " wins!");
             Harness.Until(() => GameManager.getGameState() == GameState.InProgress && Other("Bob") != null && Other("Bob") != old, "next round");
-            // G8: killed by the other team: death screen, ragdoll, death camera on the killer, no respawn yet;
-            // G9: the Martyrdom perk drops a grenade; G3: team panels.
+            // Killed by the other team: death screen, ragdoll, death camera on the killer, no respawn yet;
+            // the Martyrdom perk drops a grenade; the team panels.
             KilledBy(bob, "Bob");
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<Equipment>());
             Harness.Run("press RespawnBtn2");
@@ -255,11 +255,11 @@ public class TwoPlayerTests
             Harness.Run("press ScoreBtn");
             Assert.Contains("TeamName: Team " + mine + " \nTeamCount: (1)\nPlayerName: Alice\nKills: 0\nDeaths: 1", Harness.Screen());
             Assert.Contains("TeamName: Team " + his + " \nTeamCount: (1)\nPlayerName: Bob\nKills: 1\nDeaths: 0", Harness.Screen());
-            // G8: dead without respawning for over two minutes: back to the menu.
+            // Dead without respawning for over two minutes: back to the menu.
             Harness.Frames(124 * 60);
             Harness.UntilShown("You were disconnected due to inactivity");
             Assert.True(Play.Shown("PlayBtn"));
-            // G16, G3: Bob, now master, ends the round; his team won it.
+            // Bob, now master, ends the round; his team won it.
             bob.Run("call GameManager(Clone) TeamDeathmatch.setTime 1");
             bob.UntilShown("Winner: Team " + his + " wins!");
         }
