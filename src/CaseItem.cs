@@ -87,8 +87,8 @@ public class CaseItem
 	/// </summary>
 	public static CaseItem parseString(string text)
 	{
-		string[] strArr = text.Split(",".ToCharArray());
-		int typeVal = int.Parse(strArr[0]);
+		string[] fields = text.Split(",".ToCharArray());
+		int typeVal = int.Parse(fields[0]);
 		Type type = Type.Coins;
 		switch (typeVal)
 		{
@@ -105,9 +105,9 @@ public class CaseItem
 			type = Type.Coins;
 			break;
 		}
-		string name = strArr [1];
-		int quantity = int.Parse (strArr [2]);
-		string wepName = strArr [3];
+		string name = fields [1];
+		int quantity = int.Parse (fields [2]);
+		string wepName = fields [3];
 		return new CaseItem (type, name, quantity, wepName);
 	}
 

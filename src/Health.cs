@@ -9,7 +9,7 @@ public class Health : MonoBehaviour {
     public float health = 100;									//player's health, gets set when spawned
     public float maxHealth = 100;								//player's max health
     public int team = -1;										//player's team
-    private Material cube;
+    private Material skinMaterial;
     private float lastDamage;									//how long player has been out of combat (used when regaining damage taken)
     private float damageTaken = 100;							//how much damage has been taken alive (used for leaderboard damage stat and healing after multiple gunfights)
     private PhotonView photonView;
@@ -22,11 +22,11 @@ public class Health : MonoBehaviour {
 	void Start () {
         if (AI)
         {
-            cube = transform.GetChild(0).GetChild(1).gameObject.GetComponent<SkinnedMeshRenderer>().material;
+            skinMaterial = transform.GetChild(0).GetChild(1).gameObject.GetComponent<SkinnedMeshRenderer>().material;
             return;
         }
         photonView = GetComponent<PhotonView>();
-        cube = transform.GetChild(0).GetChild(1).gameObject.GetComponent<SkinnedMeshRenderer>().material;
+        skinMaterial = transform.GetChild(0).GetChild(1).gameObject.GetComponent<SkinnedMeshRenderer>().material;
         nametag = transform.FindChild("Nametag");
         healthObj = GameObject.Find("Health");
         if (photonView.isMine)
@@ -42,7 +42,7 @@ public class Health : MonoBehaviour {
         if (redTimer < redLength)
         {
             redTimer += Time.deltaTime * 3;
-            cube.color = new Color(1, (255f * (redTimer / redLength) / 255), (255f * (redTimer / redLength) / 255), 1);
+            skinMaterial.color = new Color(1, (255f * (redTimer / redLength) / 255), (255f * (redTimer / redLength) / 255), 1);
         }
         if (AI) return;
         if (photonView.isMine)
@@ -194,13 +194,13 @@ public class Health : MonoBehaviour {
             Transform me = GameManager.gameShell.localPlayer;
             if (GameManager.gameMode.ToLowerInvariant().Equals("infected") && ((Infected)GameManager.gameShell).infected && me != null && !me.GetComponent<WeaponControl>().currentWeaponName.Equals("Axe"))
             {
-                string[] w = { "Axe", "Axe", "Axe", "Axe" };
-                string[] w2 = { "Axe", "Axe", "Axe", "Axe" };
-                string[] s = { "Stock", "Stock", "Stock" };
-                me.GetComponent<WeaponControl>().weapons = w;
-                me.GetComponent<WeaponControl>().displayNames = w2;
-                me.GetComponent<WeaponControl>().skins = s;
-                me.GetComponent<WeaponControl>().setWeapons(w2, s, 0);
+                string[] weapons = { "Axe", "Axe", "Axe", "Axe" };
+                string[] displayNames = { "Axe", "Axe", "Axe", "Axe" };
+                string[] skins = { "Stock", "Stock", "Stock" };
+                me.GetComponent<WeaponControl>().weapons = weapons;
+                me.GetComponent<WeaponControl>().displayNames = displayNames;
+                me.GetComponent<WeaponControl>().skins = skins;
+                me.GetComponent<WeaponControl>().setWeapons(displayNames, skins, 0);
                 me.GetComponent<PhotonView>().RPC("switchWeapon", PhotonTargets.All, 1);
             }
         }

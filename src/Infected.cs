@@ -214,7 +214,7 @@ public class Infected : GameShell
 				}
 				// The respawn timer keeps counting down below zero while the player stays dead, so
 				// -120 means two minutes idle after respawn became possible.
-				if(respawnTimer < -120){ //inactivity disconnect after two mminutes
+				if(respawnTimer < -120){ //inactivity disconnect after two minutes
 					print ("Disconnected due to inactivity.");
 					Util.scheduleMessage(Localization.getPhrase("game.inactivity"));
 					PhotonNetwork.Disconnect();

@@ -543,17 +543,17 @@ public class SkinCreator : MonoBehaviour
         if (this.history.Count > 0)
         {
             SkinAction skinAction = this.history[this.history.Count - 1];
-            List<Vector2> va = new List<Vector2>();
-            List<Color> ca = new List<Color>();
+            List<Vector2> positions = new List<Vector2>();
+            List<Color> replacedColors = new List<Color>();
             for (int i = 0; i < skinAction.pos.Length; i++)
             {
-                va.Add(skinAction.pos[i]);
-                ca.Add(this.canvasTexture.GetPixel((int)skinAction.pos[i].x, (int)skinAction.pos[i].y));
+                positions.Add(skinAction.pos[i]);
+                replacedColors.Add(this.canvasTexture.GetPixel((int)skinAction.pos[i].x, (int)skinAction.pos[i].y));
                 this.canvasTexture.SetPixel((int)skinAction.pos[i].x, (int)skinAction.pos[i].y, skinAction.colors[i]);
             }
             this.canvasTexture.Apply();
             this.history.RemoveAt(this.history.Count - 1);
-            this.addFuture(new SkinAction(va.ToArray(), ca.ToArray()));
+            this.addFuture(new SkinAction(positions.ToArray(), replacedColors.ToArray()));
             this.redoBtn.sprite = this.redoSprite;
             applySkin();
             if (this.history.Count < 1)
@@ -568,17 +568,17 @@ public class SkinCreator : MonoBehaviour
         if (this.future.Count > 0)
         {
             SkinAction skinAction = this.future[this.future.Count - 1];
-            List<Vector2> va = new List<Vector2>();
-            List<Color> ca = new List<Color>();
+            List<Vector2> positions = new List<Vector2>();
+            List<Color> replacedColors = new List<Color>();
             for (int i = 0; i < skinAction.pos.Length; i++)
             {
-                va.Add(skinAction.pos[i]);
-                ca.Add(this.canvasTexture.GetPixel((int)skinAction.pos[i].x, (int)skinAction.pos[i].y));
+                positions.Add(skinAction.pos[i]);
+                replacedColors.Add(this.canvasTexture.GetPixel((int)skinAction.pos[i].x, (int)skinAction.pos[i].y));
                 this.canvasTexture.SetPixel((int)skinAction.pos[i].x, (int)skinAction.pos[i].y, skinAction.colors[i]);
             }
             this.canvasTexture.Apply();
             this.future.RemoveAt(this.future.Count - 1);
-            this.addHistory(new SkinAction(va.ToArray(), ca.ToArray()));
+            this.addHistory(new SkinAction(positions.ToArray(), replacedColors.ToArray()));
             applySkin();
             if (this.future.Count < 1)
             {

@@ -153,7 +153,7 @@ public class WaveSurvival : GameShell
 			// Spawns at most one enemy every 1.5 seconds, with no more than 9 alive at once.
 			// Enemies still queued wait until some die.
 			if (spawnTimer < 0 && enemiesToSpawn > 0 && enemies < 9) {
-				Transform enemy = (PhotonNetwork.Instantiate ("AI Player", getRandomSpawn() + Vector3.up * 2 + Vector3.left, Quaternion.identity, 0)).transform;
+				PhotonNetwork.Instantiate ("AI Player", getRandomSpawn() + Vector3.up * 2 + Vector3.left, Quaternion.identity, 0);
 				enemies++;
 				enemiesToSpawn--;
 				spawnTimer = 1.5f;
